@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+using Fennedor.Common.Context;
+using Fennedor.Common.Logger;
+
+namespace Fennedor.Common.Context
+{
+    public class FennedorDbDAO
+    {
+        private FennedorDataBase FennedorDatabase;
+        public FennedorDbDAO(FennedorDataBase FennedorDatabase)
+        {
+            this.FennedorDatabase = FennedorDatabase;
+        }
+        public virtual FennedorMap ExecuteSingleSP(String spMethod, FennedorMap request)
+        {
+            StringBuilder sqlQuery = GetSQLQuery(spMethod, request);
+            string sql = sqlQuery.ToString();
+            PerformancePoint pp = PerformancePoint.GetCurrentPerformancePoint();
+            if (pp != null)
+            {
+                pp.Begin("FennedorDbDAO.ExecuteSingleSP.sqlQuery."+sql);
+            }
+            FennedorLogger.LogDebug(() => "FennedorDbDAO::ExecuteSP, sqlQuery = {0}", () => new String[] { sqlQuery.ToString() });
+            FennedorLogger.LogSQL(FennedorDatabase, sql);
+            FennedorMap map = FennedorDatabase.ExecuteSingle(sql);
+            if (pp != null)
+            {
+                pp.End("FennedorDbDAO.ExecuteSingleSP.sqlQuery." + sqlQuery.ToString());
+            }
+            return map;
+        }
+
+        public virtual List<FennedorMap> ExecuteSP(string spMethod, FennedorMap request)
+        {
+            StringBuilder sqlQuery = GetSQLQuery(spMethod, request);
+            string sql = sqlQuery.ToString();
+            PerformancePoint pp = PerformancePoint.GetCurrentPerformancePoint();
+            if (pp != null)
+            {
+                pp.Begin("FennedorDbDAO.ExecuteSP.sqlQuery." + sql);
+            }
+            FennedorLogger.LogDebug(() => "FennedorDbDAO::ExecuteSP, sqlQuery = {0}", () => new String[] { sqlQuery.ToString() });
+            FennedorLogger.LogSQL(FennedorDatabase, sql);
+            List<FennedorMap> resultList = FennedorDatabase.Execute(sql);
+            if (pp != null)
+            {
+                pp.End("FennedorDbDAO.ExecuteSP.sqlQuery." + sql);
+            }
+            return resultList;
+        }
+
+        public virtual bool IsBlob()
+        {
+            return false;
+        }
+
+        private string ReplaceSQLQuote(String sql)
+        {
+            sql = sql.Replace("''", "\"");
+            sql = sql.Replace("'", "`");
+            return sql;
+        }
+
+        private StringBuilder GetSQLQuery(string spMethod, FennedorMap request)
+        {
+            if (spMethod != null)
+            {
+                spMethod = spMethod.Replace("]", "]]");
+            }
+            StringBuilder sqlQuery = new StringBuilder("SET DFennedorFORMAT ymd; DECLARE @returnValue int EXEC @returnValue = [dbo].[" + spMethod + "] ");
+            String[] stdarray = request.GetKeyArray();
+            for (int i = 0; i < stdarray.Length; i++)
+            {
+                if (i > 0)
+                {
+                    sqlQuery.Append(", ");
+                }
+                object value = request.GetValue(stdarray[i]);
+                if (value is BlobValue)
+                {
+                    sqlQuery.Append("@" + stdarray[i] + "=" + ((BlobValue)value).Value);
+                }
+                else
+                {
+                    string replacedSQLQuote = ReplaceSQLQuote(value.ToString());
+                    sqlQuery.Append("@" + stdarray[i] + "='" + replacedSQLQuote + "'");
+                }
+            }
+            sqlQuery.Append(" SELECT @returnValue");
+            return sqlQuery;
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using Fennedor.Common.Logger;
+using Fennedor.Common.Parser;
+using Fennedor.Common.Util;
+
+namespace Fennedor.Common.Context
+{
+   public class FennedorMapUtil
+   {
+       /// <summary>
+       /// Replaces in place every string value that looks like a JSON object ("{...}") with a
+       /// parsed FennedorMap. Strings that fail to parse are kept as they were. Only the top level is
+       /// scanned; nested maps are not visited.
+       /// </summary>
+       public static void ParseJSON(FennedorMap FennedorMap)
+       {
+          String[] keys = FennedorMap.GetKeyArray();
+          foreach (string key in keys)
+          {
+              object val = FennedorMap.GetValue(key);
+              if (val is string)
+              {
+                 string s = (string) val;
+                 if (s.StartsWith("{") && s.EndsWith("}"))
+                 {
+                     FennedorMap FennedorMap2 = ParseJSON(s);
+                     if (FennedorMap2 != null)
+                     {
+                         FennedorMap.SetValue(key, FennedorMap2);
+                     }
+                 }
+              }
+          }
+       }
+
+       public static FennedorMap ParseJSON(String s)
+       {
+           // Every "null" substring is quoted, not just JSON null literals. Worked example:
+           // {"a":null} becomes {"a":"null"}, so the parser stores the string "null", but a value
+           // such as "nullable" is also altered.
+           s = s.Replace("null", "\"null\"");
+           FennedorMapJSONParser p = new FennedorMapJSONParser();
+           TextReader tr = new StringReader(s);
+           try
+           {
+               p.Parse(tr);
+               return p.FennedorMap;
+           }
+           catch (Exception ex)
+           {
+               FennedorLogger.LogError("FennedorMap.ParseJSON did fail, s = " + s);
+               FennedorLogger.LogError("FennedorMap.ParseJSON exception = " + ex.ToString());
+           }
+           finally
+           {
+               tr.Close();
+           }
+           return null;
+       }
+   }
+}

@@ -1,0 +1,11 @@
+using System;
+namespace Fennedor.Common.Util
+{
+	/// <summary>
+	/// Encodes itself to bytes.
+	/// </summary>
+	public interface IEncoder
+	{
+		Byte [] Encode();
+	}
+}
