@@ -3,7 +3,6 @@ using System.IO.Compression;
 
 
 using Fennedor.Common;
-using Fennedor.Common.File;
 
 namespace Fennedor.Common.Archiver {  // namespace begins
 

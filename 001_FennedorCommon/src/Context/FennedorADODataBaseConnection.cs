@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Fennedor.Common.Util;
-using Fennedor.Common.Cache;
-using Fennedor.Common.Exceptions;
 
 namespace Fennedor.Common.Context
 {

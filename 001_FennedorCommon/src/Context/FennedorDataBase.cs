@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Fennedor.Common.Logger;
 using Fennedor.Common.Util;
-using Fennedor.Common.Exceptions;
 
 namespace Fennedor.Common.Context
 {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 
 namespace Fennedor.Common.Context
@@ -25,7 +26,7 @@ namespace Fennedor.Common.Context
 				string tableName = row[2].ToString();
 				
 				string sql = "DESCRIBE `" + tableName.Replace("`", "``") + "`";
-				FennedorMapList fieldsMapList = databaseConnection.Execute(sql);
+				List<FennedorMap> fieldsMapList = databaseConnection.Execute(sql);
 				
 				foreach(FennedorMap fieldMap in fieldsMapList)
 				{

@@ -110,7 +110,7 @@ namespace Fennedor.Common.Context
 
                 switch (item.FennedorMapPathType)
                 {
-                    case FennedorMapPathType.STDMAP_PATH:
+                    case FennedorMapPathType.KEY:
                         if (currentValue is string)
                         {
                             currentValue = fennedorMap.GetValue(currentValue.ToString());
@@ -175,7 +175,7 @@ namespace Fennedor.Common.Context
             {
                 switch (item.FennedorMapPathType)
                 {
-                    case FennedorMapPathType.STDMAP_PATH:
+                    case FennedorMapPathType.KEY:
                         {
                             // first class, find class type from known dll
                             if (currentValue == null)

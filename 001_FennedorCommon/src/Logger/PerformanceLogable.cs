@@ -1,0 +1,9 @@
+namespace Fennedor.Common.Logger
+{
+	/// <summary>
+	/// Marks a command whose runs are written to the performance log.
+	/// </summary>
+	public interface PerformanceLogable
+	{
+	}
+}
