@@ -1,5 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using Fennedor.Common.Context;
+using Fennedor.Common.Crypt;
+using Fennedor.Common.Function;
+using Fennedor.Common.Logger;
+using Fennedor.Common.Parser;
+using Fennedor.Common.Runner;
 using Xunit;
 
 namespace SelmelorTests
@@ -7,10 +13,86 @@ namespace SelmelorTests
 	public class FrameworkTests
 	{
 		[Fact]
-		public void IniLoadsSections()
+		public void IniLoadsSectionsPasswordsAndLogDefaults()
 		{
-			FennedorContext context = TestSupport.InitContext("FrameworkTest", "[Log]\nLogLevel=2\n[Other]\nKey=Value\n");
-			Assert.Equal("Value", context.FennedorConfig["Other"].GetValue("Key"));
+			string ini = Path.Combine(TestSupport.NewFolder(), "Test.ini");
+			File.WriteAllText(ini, "; comment\n[Log]\nLogPath=TestLog\n[Plain Database]\nDriver=MySQL\nPassword=secret\n"
+				+ "[Crypted Database]\nPassword=" + Crypt.Encrypt("hidden") + "\n[Other]\nKey = Value\n");
+			new FennedorRunner("FrameworkTest");
+			FennedorConfig config = new FennedorConfig();
+			config.LoadConfig(null, ini);
+
+			Assert.Equal(new[] { "Crypted", "Plain" }, Sorted(config.GetDatabaseConfigKeys()));
+			Assert.Equal("secret", config["Plain_Database"].GetValue("Password"));
+			Assert.Equal("hidden", config["Crypted_Database"].GetValue("Password"));
+			Assert.Equal("MySQL", config["Plain_Database"].GetValue("Driver"));
+			Assert.Equal("Value", config["Other"].GetValue("Key"));
+			Assert.Equal(LogLevel.INFORMATION, config["Log"].GetValue("LogLevel"));
+			Assert.Equal(FennedorIniConstants.LOGFILE_MAXSIZE_KB, config["Log"].GetValue("MaxLogFileSize"));
+		}
+
+		[Fact]
+		public void FileMapSavesAndLoadsNestedValues()
+		{
+			string path = Path.Combine(TestSupport.NewFolder(), "map.json");
+			FennedorFileMap map = new FennedorFileMap(path);
+			FennedorMap inner = new FennedorMap();
+			inner.SetValue("quote", "a\"b\\c");
+			map.SetValue("inner", inner);
+			map.SetValue("list", new List<object> { "x", new List<object> { "y" } });
+			map.Save();
+
+			FennedorFileMap loaded = new FennedorFileMap(path);
+			Assert.Equal("a\"b\\c", loaded.GetFennedorMap("inner").GetValue("quote"));
+			Assert.Equal(new List<object> { "x", new List<object> { "y" } }, loaded.GetValue("list"));
+		}
+
+		[Fact]
+		public void DeepCloneCopiesListsInListsOnce()
+		{
+			FennedorMap map = new FennedorMap();
+			map.SetValue("list", new List<object> { new List<object> { "a", "b" } });
+			Assert.Equal(map.GetValue("list"), map.DeepClone().GetValue("list"));
+		}
+
+		[Fact]
+		public void MapPathFindsValuesInJson()
+		{
+			FennedorMapJSONParser parser = new FennedorMapJSONParser();
+			parser.Parse(new StringReader("{\"a\":{\"b\":\"1\"},\"list\":[{\"name\":\"bar\",\"x\":\"2\"},{\"name\":\"foo\",\"x\":\"3\"}]}"));
+			FennedorMap map = parser.FennedorMap;
+
+			Assert.Equal("1", new FennedorMapPath("a.b").GetValue(map));
+			Assert.Equal("3", new FennedorMapPath("list.name[foo].x").GetValue(map));
+			Assert.Equal("foo", ((FennedorMap)new FennedorMapPath("list.name[foo]").GetValue(map)).GetValue("name"));
+			Assert.Null(new FennedorMapPath("list.name[baz].x").GetValue(map));
+		}
+
+		[Fact]
+		public void JsonParserReadsTopLevelArray()
+		{
+			FennedorMapJSONParser parser = new FennedorMapJSONParser();
+			parser.Parse(new StringReader("[\"a\"]"));
+			Assert.Null(parser.FennedorMap);
+		}
+
+		[Fact]
+		public void FunctionCallParsesNameAndParameters()
+		{
+			FunctionCallParser parser = new FunctionCallParser();
+			parser.Parse(new StringReader("f(a,b)"));
+			Assert.Equal("f", parser.GetFunctionName());
+			Assert.Equal(new List<string> { "a", "b" }, parser.GetParameterList());
+
+			parser.Parse(new StringReader("g()"));
+			Assert.Equal("g", parser.GetFunctionName());
+			Assert.Empty(parser.GetParameterList());
+		}
+
+		private static string[] Sorted(string[] values)
+		{
+			System.Array.Sort(values);
+			return values;
 		}
 	}
 }

@@ -320,9 +320,7 @@ namespace Fennedor.Common.Context
             LogLevel logLevel = (LogLevel)iniFileParser.GetValueInt(section, "LogLevel", (int)FennedorIniConstants.COMMON_LOG_LEVEL);
             map.SetValue("LogLevel", logLevel);
 
-            // The default for the size falls back to the log level constant, not to a separate
-            // size constant.
-            int maxLogFileSize = iniFileParser.GetValueInt(section,  "MaxLogFileSize", (int)FennedorIniConstants.COMMON_LOG_LEVEL);
+            int maxLogFileSize = iniFileParser.GetValueInt(section,  "MaxLogFileSize", FennedorIniConstants.LOGFILE_MAXSIZE_KB);
             map.SetValue("MaxLogFileSize", maxLogFileSize);
    
             // The log folder is resolved under the user path plus the current runner's name, and

@@ -968,9 +968,9 @@ namespace Fennedor.Common.Context
             if (obj is IList)
             {
                 IList v2 = (IList)obj;
-                // Unlike DeepClone, this starts from CollectionUtil.Clone rather than CloneEmpty,
-                // and the cloned items are then added to it.
-                IList v3 = CollectionUtil.Clone(v2);
+                // As in DeepClone, starts from an empty list of the same kind so that each cloned
+                // item is added once.
+                IList v3 = CollectionUtil.CloneEmpty(v2);
                 foreach (var item in v2)
                 {
                     object _item = CloneObj(item);

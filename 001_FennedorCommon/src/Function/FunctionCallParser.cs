@@ -137,12 +137,21 @@ namespace Fennedor.Common.Function
                             // The name is everything before '(', with whitespace included. For
                             // "f(x)": index is 2 after reading '(', so Substring(0, 1) is "f".
                             lastFunctionString = functionString.Substring(lastIndex, index - lastIndex - 1);
-                            // lastIndex points at the delimiter itself, not the character after
-                            // it.
-                            lastIndex = index - 1;
+                            // The next parameter starts after the delimiter.
+                            lastIndex = index;
                             nextEvent = true;
                             return lastEvent;
                         case ')':
+                            if ((lastEvent == FunctionCallParserEvent.PARAM_START_EVENT || lastEvent == FunctionCallParserEvent.PARAM_EVENT) && index - lastIndex > 1)
+                            {
+                                // The text before ')' is the last parameter; the ')' is read
+                                // again and then ends the parameters.
+                                lastEvent = FunctionCallParserEvent.PARAM_EVENT;
+                                lastFunctionString = functionString.Substring(lastIndex, index - lastIndex - 1);
+                                index--;
+                                lastIndex = index;
+                                return lastEvent;
+                            }
                             if (lastEvent == FunctionCallParserEvent.PARAM_START_EVENT || lastEvent == FunctionCallParserEvent.PARAM_EVENT)
                             {
                                 lastEvent = FunctionCallParserEvent.PARAM_END_EVENT;
@@ -157,7 +166,7 @@ namespace Fennedor.Common.Function
                                 lastEvent = FunctionCallParserEvent.PARAM_EVENT;
                                 nextEvent = true;
                                 lastFunctionString = functionString.Substring(lastIndex, index - lastIndex - 1);
-                                lastIndex = index - 1;
+                                lastIndex = index;
                                 return lastEvent;
                             }
                             throw new ParserException("Function Parser invalid param separator format at line " + line.ToString() + " and col " + col.ToString());

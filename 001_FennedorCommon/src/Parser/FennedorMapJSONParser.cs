@@ -101,9 +101,13 @@ namespace Fennedor.Common.Parser
 
                     case JSONParserEvent.END_LIST_EVENT:
                         stack.Pop();
-                        // Peek throws when the closed list was the outermost element, since
-                        // nothing remains on the stack.
-                        currentElement = stack.Peek();
+                        // After the outermost list closes the stack is empty, so currentElement
+                        // becomes null.
+                        currentElement = null;
+                        if (stack.Count > 0)
+                        {
+                            currentElement = stack.Peek();
+                        }
                         break;
 
                     case JSONParserEvent.KEY_EVENT:

@@ -148,7 +148,7 @@ namespace Fennedor.Common.Parser
                         eventStack.Pop();
                         lastEvent = FennedorMapPathParserEvent.END_INDEX_EVENT;
                         nextEvent = true;
-                        lastIndex = index - 1;
+                        lastIndex = index;
                         return lastEvent;
                     }
                 default :
