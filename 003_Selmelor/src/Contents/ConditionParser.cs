@@ -122,10 +122,14 @@ namespace Selmelor.Contents
                case '(':
                   if (bracketStartIndex < 0)
                   {
+                     // The pending text ends before the bracket, which is read again after it.
+                     index--;
                      if (GetNode() != null)
                      {
                         return lastEvent;
                      }
+                     index++;
+                     lastIndex = index;
                      bracketStartIndex = index;
                      lastEvent = ConditionParserEvent.START_BRACKET_EVENT;
                      eventStack.Push(lastEvent);
@@ -141,6 +145,12 @@ namespace Selmelor.Contents
                      lastEvent = ConditionParserEvent.EXCEPTION_EVENT;
                      throw new ParserException("Condition Parser invalid format at line " + line + " and col " + col);
                   }
+                  index--;
+                  if (GetNode() != null)
+                  {
+                     return lastEvent;
+                  }
+                  index++;
                   bracketEndIndex = index;
                   lastEvent = ConditionParserEvent.END_BRACKET_EVENT;
                   nextEvent = true;

@@ -395,8 +395,7 @@ namespace Selmelor.Context
 
         /// <summary>
         /// Parses the selected gateway's port. On a value that is not a number it logs, writes
-        /// "1234" as gateway 1's port and returns 1234. With gateway 2 selected and GatewayPort2
-        /// empty, Int32.Parse("") throws and 1234 is returned.
+        /// "1234" as the selected gateway's port and returns 1234.
         /// </summary>
         public int GetSelectedIntPort()
         {
@@ -409,7 +408,7 @@ namespace Selmelor.Context
             catch(Exception e)
             {
                 FennedorLogger.LogException(e);
-                GatewayPort = "1234";
+                SelectedGatewayPort = "1234";
             }
             return Int32.Parse("1234");
         }
