@@ -2,7 +2,6 @@ using Fennedor.Common.Context;
 using Fennedor.Common.Logger;
 using Fennedor.Common.Util;
 using Fennedor.Message.UCP;
-using Fennedor.Renderer;
 using System;
 using System.IO;
 
