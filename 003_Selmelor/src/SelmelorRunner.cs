@@ -17,7 +17,11 @@ namespace Selmelor
     /// </summary>
     public class SelmelorRunner : FennedorRunner
     {
-        public const string INI_FILE = "Selmelor.ini";
+        /// <summary>
+        /// Selmelor.ini beside the program, wherever the process was started from (mono-service
+        /// runs from its own folder).
+        /// </summary>
+        public static readonly string INI_FILE = Path.Combine(Path.GetDirectoryName(typeof(SelmelorRunner).Assembly.Location), "Selmelor.ini");
 
         public const string BROWSER_IMAGE_PATH = "/browser/image";
 
