@@ -297,7 +297,7 @@ namespace Fennedor.Common.Context
             }            
         }
 
-        public override object ExecuteScalar(string sql)
+        public override object ExecuteScalar(string sql, params object[] parameters)
         {
             try
             {
@@ -306,6 +306,11 @@ namespace Fennedor.Common.Context
                     if (sqlCommandTimeoutSeconds >= 0)
                     {
                         cmd.CommandTimeout = sqlCommandTimeoutSeconds;
+                    }
+
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        cmd.Parameters.AddWithValue("@p" + i, parameters[i]);
                     }
 
                     return cmd.ExecuteScalar();

@@ -321,9 +321,9 @@ namespace Fennedor.Common.Context
         }
 
         //
-        // execute sql
+        // execute sql, with the parameters bound to @p0, @p1, ...
         //
-        public object ExecuteScalar(string sql)
+        public object ExecuteScalar(string sql, params object[] parameters)
         {
             if (sql == null)
             {
@@ -339,7 +339,7 @@ namespace Fennedor.Common.Context
             {
                 FennedorLogger.LogSQL(this, sql);
 
-                return databaseConnection.ExecuteScalar(sql);
+                return databaseConnection.ExecuteScalar(sql, parameters);
             }
             catch (Exception e)
             {

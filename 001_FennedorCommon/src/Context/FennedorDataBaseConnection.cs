@@ -20,7 +20,7 @@ namespace Fennedor.Common.Context
         public abstract FennedorDataBaseSchema GetSchema();
         public abstract FennedorMap ExecuteSingle(string sql);
         public abstract List<FennedorMap> Execute(string sql);
-        public abstract object ExecuteScalar(string sql);
+        public abstract object ExecuteScalar(string sql, params object[] parameters);
         public abstract int ExecuteNonQuery(string sql);
 
         public abstract object OptimizeTable(string table);

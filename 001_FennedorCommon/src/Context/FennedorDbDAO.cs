@@ -70,7 +70,7 @@ namespace Fennedor.Common.Context
             {
                 spMethod = spMethod.Replace("]", "]]");
             }
-            StringBuilder sqlQuery = new StringBuilder("SET DFennedorFORMAT ymd; DECLARE @returnValue int EXEC @returnValue = [dbo].[" + spMethod + "] ");
+            StringBuilder sqlQuery = new StringBuilder("SET DATEFORMAT ymd; DECLARE @returnValue int EXEC @returnValue = [dbo].[" + spMethod + "] ");
             String[] stdarray = request.GetKeyArray();
             for (int i = 0; i < stdarray.Length; i++)
             {

@@ -271,7 +271,7 @@ namespace Fennedor.Common.Context
 			}
 		}
 
-		public override object ExecuteScalar(string sql)
+		public override object ExecuteScalar(string sql, params object[] parameters)
 		{
 			MySqlConnection pickedConnection = connection;
 			if (transaction == null)
@@ -288,6 +288,10 @@ namespace Fennedor.Common.Context
 					if (sqlCommandTimeoutSeconds >= 0)
 					{
 						command.CommandTimeout = sqlCommandTimeoutSeconds;
+					}
+					for (int i = 0; i < parameters.Length; i++)
+					{
+						command.Parameters.AddWithValue("@p" + i, parameters[i]);
 					}
 					return command.ExecuteScalar();
 				}
