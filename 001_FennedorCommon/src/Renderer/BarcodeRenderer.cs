@@ -108,9 +108,7 @@ namespace Fennedor.Common.Renderer
                     return BarcodeFormat.CODE_128;
                 case "CODE_39":
                     return BarcodeFormat.CODE_39;
-                // The key "EAN_93" maps to CODE_93, and "CODE_93" itself is not a key, so it falls
-                // through to DATA_MATRIX.
-                case "EAN_93":
+                case "CODE_93":
                     return BarcodeFormat.CODE_93;
                 case "DATA_MATRIX":
                     return BarcodeFormat.DATA_MATRIX;

@@ -70,9 +70,8 @@ namespace Fennedor.Common.Renderer {
                 throw new RendererException("FennedorMapCSVRenderer.Render, paramFennedorMap is null");
             }
             if (this.keys == null) {
-                // The result is discarded, so keys stays null and the loop below throws when Keys
-                // has not been set.
-                paramFennedorMap.GetKeyArray();
+                // Without Keys, the map's own keys are taken and kept for later rows.
+                this.keys = paramFennedorMap.GetKeyArray();
             }
             for (int i = 0; i < this.keys.Length; i++) {
                 string key = this.keys[i];
