@@ -142,14 +142,15 @@ namespace Fennedor.Common.Archiver
 					// processed.
 					try
 					{
+						DateTime lastWriteTime = System.IO.File.GetLastWriteTimeUtc(file);
 						File.Delete(file);
 						FennedorLogger.LogInfo("FennedorArchiverAdapter.ClenupArchive, delete archived log file " + file + " cause last modification time " +
-							System.IO.File.GetLastWriteTimeUtc(file) + " is older than " + _logHandler.FennedorLogRetentionDays + " days limit " + archiveExpireDateTime);
+							lastWriteTime + " is older than " + _logHandler.FennedorLogRetentionDays + " days limit " + archiveExpireDateTime);
 
 						if (_logHandler.CleanupShowConsole)
 						{
 							Console.WriteLine("FennedorArchiverAdapter.ClenupArchive, delete archived log file " + file + " cause last modification time " +
-							System.IO.File.GetLastWriteTimeUtc(file) + " is older than " + _logHandler.FennedorLogRetentionDays + " days limit " + archiveExpireDateTime);
+							lastWriteTime + " is older than " + _logHandler.FennedorLogRetentionDays + " days limit " + archiveExpireDateTime);
 						}
 
 					}

@@ -51,7 +51,10 @@ namespace Fennedor.Common.Context
 					}
 					//Add a new FennedorMap that holds the original parameters and a new one for the task.
 					FennedorMap o = new FennedorMap();
-					o.Add(scheduledTaskMap);
+					if (scheduledTaskMap != null)
+					{
+						o.Add(scheduledTaskMap);
+					}
 					o.SetValue("Task", task);
 					if (task is ITaskMap)
 					{

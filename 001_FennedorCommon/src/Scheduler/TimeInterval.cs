@@ -43,8 +43,8 @@ namespace Fennedor.Common.Scheduler {
         public string ToSQLString() {
             switch (this.timeUnit) {
                 case TimeUnit.MILLIS:
-                    // MILLIS is written as SQL MICROSECOND, so 5 ms prints as "5 MICROSECOND".
-                    return this.value.ToString() + " MICROSECOND";
+                    // SQL has no millisecond unit, so 5 ms prints as "5000 MICROSECOND".
+                    return ((long)this.value * 1000).ToString() + " MICROSECOND";
                 case TimeUnit.SECONDS:
                     return this.value.ToString() + " SECOND";
                 case TimeUnit.MINUTES:
@@ -58,13 +58,10 @@ namespace Fennedor.Common.Scheduler {
                 case TimeUnit.YEARS:
                     return this.value.ToString() + " YEAR";
                 default:
-                    return this.value.ToString() + " MICROSECOND";
+                    return ((long)this.value * 1000).ToString() + " MICROSECOND";
             }
         }
     
-        /// <summary>
-        /// MONTHS and YEARS fall to the default branch and print as Milliseconds.
-        /// </summary>
         public override string ToString() {
             switch (this.timeUnit) {
                 case TimeUnit.MILLIS:
@@ -77,6 +74,10 @@ namespace Fennedor.Common.Scheduler {
                     return this.value.ToString() + " Hours";
                 case TimeUnit.DAYS:
                     return this.value.ToString() + " Days";
+                case TimeUnit.MONTHS:
+                    return this.value.ToString() + " Months";
+                case TimeUnit.YEARS:
+                    return this.value.ToString() + " Years";
                 default:
                     return this.value.ToString() + " Milliseconds";
             }
