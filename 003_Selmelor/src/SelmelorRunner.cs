@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Fennedor.Authenticate;
 using Fennedor.Common.Browser;
@@ -21,7 +22,7 @@ namespace Selmelor
         /// Selmelor.ini beside the program, wherever the process was started from (mono-service
         /// runs from its own folder).
         /// </summary>
-        public static readonly string INI_FILE = Path.Combine(Path.GetDirectoryName(typeof(SelmelorRunner).Assembly.Location), "Selmelor.ini");
+        public static readonly string INI_FILE = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SelmelorRunner).Assembly.CodeBase).LocalPath), "Selmelor.ini");
 
         public const string BROWSER_IMAGE_PATH = "/browser/image";
 
