@@ -28,6 +28,8 @@ namespace Fennedor.Common.Server
 			domain.SetData(".domainId", id);
 			domain.SetData(".hostingVirtualPath", virtualPath);
 			domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(object).Assembly.Location));
+			// Mono's System.Web reads the machine web.config (the page handlers) only for a domain marked hosted.
+			domain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
 			Type type = typeof(FennedorAspNetRuntimeProxy);
 			return (FennedorAspNetRuntimeProxy)domain.CreateInstanceFromAndUnwrap(type.Assembly.Location, type.FullName);
 		}

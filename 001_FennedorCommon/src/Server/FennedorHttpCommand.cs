@@ -80,8 +80,9 @@ namespace Fennedor.Common.Server {
 
             httpResponse.SendChunked = true;
             httpResponse.ContentEncoding = Encoding.UTF8;
-            // TuneUrl turns slashes into backslashes and drops the first character. For example,
-            // "/a/b.html?x=1" becomes "a\b.html", which Path.Combine can join to DocumentRoot.
+            // TuneUrl turns slashes into directory separators and drops the first character. For
+            // example, "/a/b.html?x=1" becomes "a\b.html" on Windows, which Path.Combine can join to
+            // DocumentRoot.
             string url = TuneUrl(rawUrl).Split('?')[0];
             // fileName is computed but never read.
             string fileName = Path.GetFileName(httpRequest.RawUrl);
@@ -329,7 +330,7 @@ namespace Fennedor.Common.Server {
             return url.Replace('\\','/');
         }
         private string TuneUrl(string url) {
-            url = url.Replace('/', '\\');
+            url = url.Replace('/', Path.DirectorySeparatorChar);
             url = HttpUtility.UrlDecode(url, Encoding.UTF8); 
             url = url.Substring(1);
             return url;

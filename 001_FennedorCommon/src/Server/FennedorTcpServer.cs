@@ -38,6 +38,8 @@ namespace Fennedor.Common.Server
             listenerThreadList.Add(ipv4ListenerThread);
 
             TcpListener ipv6TcpListener = new TcpListener(IPAddress.IPv6Any, ((FennedorTcpServerContext)serverContext).Port);
+            // IPv6 only, as on Windows: a dual-mode socket would take the IPv4 port too.
+            ipv6TcpListener.Server.DualMode = false;
             Thread ipv6ListenerThread = new Thread(this.HandleRequests);
 
             tcpListenerList.Add(ipv6TcpListener);
@@ -55,6 +57,9 @@ namespace Fennedor.Common.Server
             try
             {
                 FennedorLogger.LogInfo("FennedorTcpServer.Start, Start Listener");
+
+                // The threads run while the context is started, and Stop acts only on a started one.
+                ((FennedorTcpServerContext)serverContext).Start();
 
                 try
                 {
@@ -140,14 +145,15 @@ namespace Fennedor.Common.Server
         /// <summary>
         /// Runs on a listener thread; obj is the TcpListener that Start passes in. Connections are
         /// handled one at a time: the next accept waits until Listen returns. Exceptions are logged
-        /// and the loop keeps going, so it ends only when the context is killed.
+        /// and the loop keeps going; it ends when the context is killed or the server context is
+        /// stopped.
         /// </summary>
         private void HandleRequests(object obj)
         {
             TcpListener listener = (TcpListener)obj;
             FennedorContext currentContext = FennedorContext.CurrentContext;
 
-            while (!currentContext.Killed)
+            while (!currentContext.Killed && ((FennedorTcpServerContext)this.serverContext).IsStarted)
             {
                 try
                 {
