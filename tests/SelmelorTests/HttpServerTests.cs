@@ -150,6 +150,14 @@ namespace SelmelorTests
 				HttpResponseMessage css = site.Get("/style.css");
 				Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
 				Assert.Equal("body {}", css.Content.ReadAsStringAsync().Result);
+				for (int i = 0; i < 5; i++)
+				{
+					// Each request on the kept-alive connection gets the file again.
+					using (WebClient client = new WebClient())
+					{
+						Assert.Equal("body {}", client.DownloadString(site.Url + "/style.css"));
+					}
+				}
 				Assert.Equal("sub index", site.Text("/sub/"));
 				Assert.DoesNotContain("secret", RawGet(site.Url, "/../secret.txt"));
 			}

@@ -81,9 +81,10 @@ namespace Fennedor.Common.Server
             // mandatory IRunnable interface
             public void Run()
             {
-                // Disposing the response closes it, so the client gets a reply even when Execute
-                // throws.
-                using (httpListenerContext.Response) {
+                // Closing the response in finally gives the client a reply even when Execute
+                // throws. Close, unlike Mono's Dispose, skips a response the command has already
+                // closed, so the next request on a kept-alive connection is not answered empty.
+                try {
                     runnableStatus = RunnableStatus.RUNNING;
                     FennedorHttpRequestRenderer httpRequestRenderer = new FennedorHttpRequestRenderer(httpListenerContext.Request);
                     try
@@ -98,6 +99,9 @@ namespace Fennedor.Common.Server
                         httpListenerContext.Response.StatusCode = 500;
                     }
                     runnableStatus = RunnableStatus.STOPPED;
+                }
+                finally {
+                    httpListenerContext.Response.Close();
                 }
             }
         }
