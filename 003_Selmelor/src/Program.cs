@@ -18,12 +18,12 @@ namespace Selmelor
         public static void Main(string[] args)
         {
             SelmelorRunner runner = new SelmelorRunner();
-            FennedorContext.CurrentContext = SelmelorContext.CurrentContext;
-            FennedorContext.InitArgs(args);
             SelmelorContext context = SelmelorContext.CurrentContext;
+            FennedorContext.InitArgs(args);
 
             if (context.HasArg("-service"))
             {
+                // The decorator becomes the current runner, which FennedorWindowsService starts and stops.
                 new FennedorServiceRunnerDecorator(runner);
                 ServiceBase.Run(new FennedorWindowsService());
             }
