@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
+using Fennedor.Common.Util;
 
 namespace Fennedor.Common.Server
 {
@@ -18,7 +19,7 @@ namespace Fennedor.Common.Server
 			string id = "FennedorAspNet" + Guid.NewGuid().ToString("N");
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = physicalPath;
-			setup.PrivateBinPath = StringIsEmpty(binPath) ? "bin" : binPath;
+			setup.PrivateBinPath = StringUtil.IsEmptyOrNull(binPath) ? "bin" : binPath;
 			setup.ConfigurationFile = Path.Combine(physicalPath, configFile);
 			AppDomain domain = AppDomain.CreateDomain(id, null, setup);
 			domain.SetData(".appDomain", "*");
@@ -61,11 +62,6 @@ namespace Fennedor.Common.Server
 			HttpRuntime.ProcessRequest(request);
 			request.Done.WaitOne();
 			writer.Flush();
-		}
-
-		private static bool StringIsEmpty(string value)
-		{
-			return value == null || value.Length == 0;
 		}
 
 		private class Request : SimpleWorkerRequest
