@@ -4,6 +4,7 @@ using Fennedor.Authenticate;
 using Fennedor.Common.Browser;
 using Fennedor.Common.Command;
 using Fennedor.Common.Context;
+using Fennedor.Common.Logger;
 using Fennedor.Common.Runner;
 using Fennedor.Common.Scheduler;
 using Fennedor.Common.Server;
@@ -38,6 +39,7 @@ namespace Selmelor
         {
             SelmelorContext context = SelmelorContext.CurrentContext;
             FennedorContext.InitContext(INI_FILE, Name);
+            FennedorLogger.LogInfo("SelmelorRunner.Start called");
             context.Settings = new SelmelorSettings(Path.Combine(PathUtil.GetUserPath(), Name, "Settings.json"));
 
             FennedorMap httpConfig = context.FennedorConfig["HttpServer"];
@@ -63,6 +65,7 @@ namespace Selmelor
 
         public override void Stop()
         {
+            FennedorLogger.LogInfo("SelmelorRunner.Stop called");
             base.Stop();
             if (scheduledExecutor != null)
             {

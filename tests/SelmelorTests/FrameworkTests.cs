@@ -40,11 +40,14 @@ namespace SelmelorTests
 			inner.SetValue("quote", "a\"b\\c");
 			map.SetValue("inner", inner);
 			map.SetValue("list", new List<object> { "x", new List<object> { "y" } });
+			map.SetValue("inbox", "D:\\Pager\\in\\");
+			map.SetValue("outbox", "D:\\Pager\\out\\");
 			map.Save();
 
 			FennedorFileMap loaded = new FennedorFileMap(path);
 			Assert.Equal("a\"b\\c", loaded.GetFennedorMap("inner").GetValue("quote"));
 			Assert.Equal(new List<object> { "x", new List<object> { "y" } }, loaded.GetValue("list"));
+			Assert.Equal("D:\\Pager\\in\\ D:\\Pager\\out\\", loaded.GetValue("inbox") + " " + loaded.GetValue("outbox"));
 		}
 
 		[Fact]
@@ -59,11 +62,12 @@ namespace SelmelorTests
 		public void MapPathFindsValuesInJson()
 		{
 			FennedorMapJSONParser parser = new FennedorMapJSONParser();
-			parser.Parse(new StringReader("{\"a\":{\"b\":\"1\"},\"list\":[{\"name\":\"bar\",\"x\":\"2\"},{\"name\":\"foo\",\"x\":\"3\"}]}"));
+			parser.Parse(new StringReader("{\"a\":{\"b\":\"1\"},\"list\":[{\"name\":\"bar\",\"x\":\"2\"},{\"name\":\"foo\",\"x\":\"3\",\"pump\":{\"state\":\"off\"}}]}"));
 			FennedorMap map = parser.FennedorMap;
 
 			Assert.Equal("1", new FennedorMapPath("a.b").GetValue(map));
 			Assert.Equal("3", new FennedorMapPath("list.name[foo].x").GetValue(map));
+			Assert.Equal("off", new FennedorMapPath("list.name[foo].pump.state").GetValue(map));
 			Assert.Equal("foo", ((FennedorMap)new FennedorMapPath("list.name[foo]").GetValue(map)).GetValue("name"));
 			Assert.Null(new FennedorMapPath("list.name[baz].x").GetValue(map));
 		}

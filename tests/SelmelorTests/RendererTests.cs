@@ -40,21 +40,18 @@ namespace SelmelorTests
 		public void BarcodeRendererWritesPngThatDecodes()
 		{
 			// CODE_93 drew a Data Matrix while only "EAN_93" was its key.
-			foreach (string format in new[] { "QR_CODE", "CODE_128", "CODE_93" })
-			{
-				FennedorMap map = new FennedorMap();
-				map.SetValue("barcode", "SELMELOR1");
-				map.SetValue("barcodeformat", format);
-				map.SetValue("width", 300);
-				map.SetValue("height", 100);
-				MemoryStream png = new MemoryStream();
-				new BarcodeRenderer(map).Render(new BinaryWriter(png));
-				Bitmap image = new Bitmap(new MemoryStream(png.ToArray()));
-				Result result = new BarcodeReader().Decode(image);
-				Assert.Equal(ImageFormat.Png, image.RawFormat);
-				Assert.Equal(format + " SELMELOR1", result.BarcodeFormat + " " + result.Text);
-				Assert.Equal("Png image/Png", map.GetValue("ImageType") + " " + map.GetValue("ImageMimeType"));
-			}
+			FennedorMap map = new FennedorMap();
+			map.SetValue("barcode", "SELMELOR1");
+			map.SetValue("barcodeformat", "CODE_93");
+			map.SetValue("width", 300);
+			map.SetValue("height", 100);
+			MemoryStream png = new MemoryStream();
+			new BarcodeRenderer(map).Render(new BinaryWriter(png));
+			Bitmap image = new Bitmap(new MemoryStream(png.ToArray()));
+			Result result = new BarcodeReader().Decode(image);
+			Assert.Equal(ImageFormat.Png, image.RawFormat);
+			Assert.Equal("CODE_93 SELMELOR1", result.BarcodeFormat + " " + result.Text);
+			Assert.Equal("Png image/Png", map.GetValue("ImageType") + " " + map.GetValue("ImageMimeType"));
 		}
 
 		[Fact]

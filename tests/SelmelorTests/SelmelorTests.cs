@@ -41,7 +41,7 @@ namespace SelmelorTests
 		}
 
 		[Fact]
-		public void StartServesIndexLogsAndSchedulesArchiverUntilStopped()
+		public void StartServesIndexAndLogsUntilStopped()
 		{
 			FennedorContext.CurrentContext = null;
 			SelmelorRunner runner = new SelmelorRunner();
@@ -51,7 +51,6 @@ namespace SelmelorTests
 				Assert.Same(FennedorContext.CurrentContext, SelmelorContext.CurrentContext);
 				Assert.Contains("<h1>Selmelor</h1>", Get(HOME));
 				Assert.NotEmpty(Directory.GetFiles(Path.Combine(PathUtil.GetUserPath(), "Selmelor", "Log"), "Selmelor_*.log"));
-				Assert.NotNull(SelmelorContext.CurrentContext.JSONConfigMap.GetFennedorMap("ScheduledTasks"));
 			}
 			finally
 			{

@@ -98,10 +98,11 @@ namespace Fennedor.Common.Parser
             {
                 case '.' : 
                     // A dot right after ']' only moves the token start past itself and produces no
-                    // event.
+                    // event; later dots end keys again.
                     if (lastEvent == FennedorMapPathParserEvent.END_INDEX_EVENT)
                     {
                         lastIndex = index;
+                        lastEvent = FennedorMapPathParserEvent.UNDEFINED_EVENT;
                     }
                     else
                     {

@@ -142,10 +142,10 @@ namespace Fennedor.Common.Parser
                         }
                         break;
                     case '"':
-                        // A quote preceded by a backslash stays inside the string. Only one
-                        // preceding character is checked, so "a\\" ends in an escaped-looking
-                        // quote. At index 1 this reads position -1 and throws.
-                        if (this.jsonString[this.index - 2] != '\\')
+                        // A quote preceded by an odd number of backslashes stays inside the string.
+                        int backslashes = 0;
+                        while (this.index - 2 - backslashes >= 0 && this.jsonString[this.index - 2 - backslashes] == '\\') backslashes++;
+                        if (backslashes % 2 == 0)
                         {
                             if ((this.quoteStartIndex < 0) && (this.quoteEndIndex < 0))
                             {

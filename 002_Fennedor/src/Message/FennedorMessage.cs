@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -8,19 +7,13 @@ namespace Fennedor.Message
     /// Base of a message that renders itself to a writer and parses itself from a reader; it
     /// carries named attributes.
     /// </summary>
-    public class FennedorMessage<T>
+    public abstract class FennedorMessage<T>
     {
         private Dictionary<string, T> attributes = new Dictionary<string, T>();
 
-        public virtual void Render(TextWriter w)
-        {
-            throw new NotSupportedException();
-        }
+        public abstract void Render(TextWriter w);
 
-        public virtual void Parse(TextReader r)
-        {
-            throw new NotSupportedException();
-        }
+        public abstract void Parse(TextReader r);
 
         /// <summary>
         /// Returns the default of T (null for references) when the key is not set.
