@@ -85,6 +85,8 @@ namespace SelmelorTests
 			Assert.Throws<FennedorDataBaseException>(() => db.ExecuteNonQuery("SELECT 1"));
 			db.Delete = false;
 			Assert.Throws<FennedorDataBaseException>(() => db.ExecuteNonQuery(delete));
+			Assert.Throws<FennedorDataBaseException>(() => db.Execute("DELETE\nFROM " + table));
+			Assert.Throws<FennedorDataBaseException>(() => db.ExecuteNonQuery("DELETE\tFROM " + table));
 			Assert.Equal(2L, Count(db, table));
 		}
 
@@ -102,6 +104,14 @@ namespace SelmelorTests
 			transaction.ExecuteNonQuery("INSERT INTO " + table + " VALUES ('a', '1')");
 			transaction.CommitTransaction();
 			Assert.Equal(1L, Count(db, table));
+
+			// Reconnecting ends the open transaction, and later statements run on their own.
+			transaction = db.BeginTransaction();
+			transaction.Disconnect();
+			transaction.Connect();
+			transaction.ExecuteNonQuery("INSERT INTO " + table + " VALUES ('b', '2')");
+			transaction.CommitTransaction();
+			Assert.Equal(2L, Count(db, table));
 		}
 
 		[Fact]
@@ -183,8 +193,10 @@ namespace SelmelorTests
 			FennedorDataBase db = Init(Login(Env("PASSWORD")), folder, "SQLLog=true\n").GetDataBase("Test");
 			FennedorMap request = new FennedorMap();
 			request.SetValue("A", "x");
+			request.SetValue("B", null);
 			Assert.Throws<FennedorDataBaseException>(() => new FennedorDbDAO(db).ExecuteSP("Proc", request));
 			Assert.Contains("SET DATEFORMAT ymd;", SqlLog(folder));
+			Assert.Contains("@B=NULL", SqlLog(folder));
 		}
 	}
 }

@@ -6,6 +6,7 @@ using Fennedor.Common.Function;
 using Fennedor.Common.Logger;
 using Fennedor.Common.Parser;
 using Fennedor.Common.Runner;
+using Fennedor.Common.Util;
 using Xunit;
 
 namespace SelmelorTests
@@ -78,6 +79,54 @@ namespace SelmelorTests
 			FennedorMapJSONParser parser = new FennedorMapJSONParser();
 			parser.Parse(new StringReader("[\"a\"]"));
 			Assert.Null(parser.FennedorMap);
+		}
+
+		[Fact]
+		public void JsonSkipsUnquotedValuesAndQuotesOnlyNullLiterals()
+		{
+			FennedorMapJSONParser parser = new FennedorMapJSONParser();
+			parser.Parse(new StringReader("{\"n\":1,\"s\":\"x\",\"t\":\"y\"}"));
+			Assert.Equal("x y", parser.FennedorMap.GetValue("s") + " " + parser.FennedorMap.GetValue("t"));
+
+			FennedorMap map = FennedorMapUtil.ParseJSON("{\"a\":\"nullable\",\"b\":null}");
+			Assert.Equal("nullable null", map.GetValue("a") + " " + map.GetValue("b"));
+		}
+
+		public class Holder
+		{
+			public string Name { get { return "holder"; } }
+			public object Nothing() { return null; }
+		}
+
+		[Fact]
+		public void MapPathByReflectionEndsAtNull()
+		{
+			Assert.Null(new FennedorMapPath("Holder.Nothing.Name").GetValueByReflection(typeof(Holder).Assembly, new FennedorMap()));
+			Assert.Equal("holder", new FennedorMapPath("Holder.Name").GetValueByReflection(typeof(Holder).Assembly, new FennedorMap()));
+		}
+
+		[Fact]
+		public void ArgsKeepOptionValuesAsStrings()
+		{
+			FennedorContext context = TestSupport.InitContext("FrameworkTest", "", new[] { "-port", "8080", "name" });
+			Assert.Equal("8080", context.GetArgsMap().GetValue("-port"));
+			Assert.Equal("name", context.GetArgsMap().GetValue("NO_KEY_ARG"));
+			Assert.False(context.HasArg("8080"));
+			Assert.Equal(new List<string> { "-port", "8080", "name" }, context.GetArgsList());
+		}
+
+		[Fact]
+		public void CombinedWriterCopiesTextToFile()
+		{
+			string path = Path.Combine(TestSupport.NewFolder(), "out.txt");
+			StringWriter console = new StringWriter();
+			using (CombinedWriter writer = new CombinedWriter(path, false, console))
+			{
+				writer.Write("text ");
+				writer.WriteLine("line");
+			}
+			Assert.Equal("text line", File.ReadAllText(path).Trim());
+			Assert.Equal("text line", console.ToString().Trim());
 		}
 
 		[Fact]

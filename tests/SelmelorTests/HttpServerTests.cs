@@ -243,6 +243,7 @@ namespace SelmelorTests
 					Assert.EndsWith("/app" + path, response.Headers.Location.ToString());
 				}
 				Assert.Equal("ran", site.Text("/app/hello"));
+				Assert.Equal("root index", site.Text("/app"));
 			}
 		}
 

@@ -64,6 +64,7 @@ namespace SelmelorTests
 		{
 			Init("LoggingTest_Levels", "[Log]\nLogLevel=5\nMaxLogFileSize=1\n");
 			FennedorLogger.LogInfo("below level");
+			FennedorLogger.LogTrace("trace line");
 			FennedorLogger.LogWarn("at level");
 			try
 			{
@@ -76,11 +77,36 @@ namespace SelmelorTests
 			string first = ReadLog(LogFile(LogDir, runner, 'a'));
 			Assert.Contains("at level", first);
 			Assert.DoesNotContain("below level", first);
+			Assert.DoesNotContain("trace line", first);
 			Assert.Contains("at SelmelorTests.LoggingTests.LinesAtLevelGoToRollingFileWithExceptionStack", first);
 
 			FennedorLogger.LogWarn(new string('x', 1100));
 			FennedorLogger.LogWarn("rolled on");
 			Assert.Contains("rolled on", ReadLog(LogFile(LogDir, runner, 'b')));
+		}
+
+		[Fact]
+		public void LocalTimeStampsCarryTheirOffset()
+		{
+			Init("LoggingTest_Local", "[Log]\nLogDateTime=Local\n");
+			FennedorLogger.LogWarn("local line");
+			Assert.Matches("\\.\\d{3}[+-]\\d\\d:\\d\\d\\t.*local line", ReadLog(LogFile(LogDir, runner, 'a')));
+		}
+
+		[Fact]
+		public void NewLogFolderTakesTheNextLines()
+		{
+			runner = "LoggingTest_Folder";
+			string first = Path.Combine(LogDir, "first");
+			string second = Path.Combine(LogDir, "second");
+			Directory.CreateDirectory(first);
+			Directory.CreateDirectory(second);
+			FileLogHandler handler = new FileLogHandler { Identity = runner, LogLevel = LogLevel.INFORMATION };
+			handler.SetLogFile(first, 100000);
+			handler.WriteLine(LogLevel.INFORMATION, "one");
+			handler.SetLogFile(second, 100000);
+			handler.WriteLine(LogLevel.INFORMATION, "two");
+			Assert.Contains("two", ReadLog(LogFile(second, runner, 'a')));
 		}
 
 		[Fact]
@@ -99,6 +125,7 @@ namespace SelmelorTests
 			point.Begin("load");
 			point.End("load");
 			FennedorLogger.LogDuration("request", 0, 10, 1);
+			FennedorLogger.LogDuration("quick", 0, 1, 10);
 			PerformancePoint.Clear();
 			PerformancePoint.SetOn(false);
 			FennedorMap memory = new FennedorMap();
@@ -106,6 +133,7 @@ namespace SelmelorTests
 			FennedorLogger.LogMemory(memory);
 
 			Assert.Contains(";load", ReadLog(LogFile(LogDir, runner + "_PerformanceLog", 'a')));
+			Assert.Contains(";1;quick;duration=1", ReadLog(LogFile(LogDir, runner + "_PerformanceLog", 'a')));
 			Assert.Contains("4242", ReadLog(LogFile(LogDir, runner + "_MemoryLog", 'a')));
 		}
 

@@ -73,8 +73,8 @@ namespace SelmelorTests
 			text = new StringWriter();
 			new FennedorMapCSVRenderer(one).Render(text);
 			new FennedorMapJSONWithHashRenderer(one).Render(text);
-			new ListJSONRenderer<string>(new List<string> { "a\"b", "c" }).Render(text);
-			Assert.Equal("7{\n  \"idHash\":\"" + "7".GetHashCode() + "\",\n  \"id\":\"7\"\n}[\n\"a\\\"b\",\n\"c\"\n]", text.ToString());
+			new ListJSONRenderer<string>(new List<string> { "a\"b", "c\td\n" }).Render(text);
+			Assert.Equal("7{\n  \"idHash\":\"" + "7".GetHashCode() + "\",\n  \"id\":\"7\"\n}[\n\"a\\\"b\",\n\"c\\u0009d\\u000a\"\n]", text.ToString());
 
 			text = new StringWriter();
 			new Page().Render(text);

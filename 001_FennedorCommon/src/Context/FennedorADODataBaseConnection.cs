@@ -98,11 +98,12 @@ namespace Fennedor.Common.Context
         public override void Connect()
         {
             // Reconnecting disposes the old connection first, so an open transaction on it is lost
-            // while the transaction field still points to it.
+            // and the transaction field is cleared with it.
             if(connection!=null)
             {
                 connection.Dispose();
             }
+            transaction = null;
                         
             connection = new SqlConnection(connectionString);
 
@@ -118,6 +119,7 @@ namespace Fennedor.Common.Context
             }
             
             connection = null;
+            transaction = null;
         }
 
         public override bool IsConnected()
@@ -348,7 +350,7 @@ namespace Fennedor.Common.Context
         public override object OptimizeTable(string table)
         {
             // The table name is concatenated into the SQL text unquoted.
-            return ExecuteScalar("optimize table " + table); 
+            return ExecuteScalar("alter index all on " + table + " rebuild"); 
         }
         
         public override void BeginTransaction()

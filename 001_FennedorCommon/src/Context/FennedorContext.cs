@@ -185,7 +185,8 @@ namespace Fennedor.Common.Context
                         }
                         else
                         {
-                            context.fennedorArgsMap.Add(arg.ToString(), arg2);
+                            context.fennedorArgsMap.Add(arg.ToString(), args[++i]);
+                            context.fennedorArgsList.Add(args[i]);
                             context.fennedorNoKeyArgsMap.SetValue(arg.ToString(), arg.ToString());
                         }
                     }

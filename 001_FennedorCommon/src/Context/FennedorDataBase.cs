@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Fennedor.Common.Logger;
 using Fennedor.Common.Util;
 
@@ -363,8 +364,9 @@ namespace Fennedor.Common.Context
             }
             
             // Because isCRUD already requires insert, update or delete, the select check below can
-            // never match. The per-operation flags are then checked on the same trimmed prefix.
-            string sqlTrimmed = sql.Trim();
+            // never match. The per-operation flags are then checked on the same trimmed prefix, with
+            // each whitespace character read as a space.
+            string sqlTrimmed = Regex.Replace(sql.Trim(), "\\s", " ");
             
             if (StringUtil.StartsWithIgnoreCase(sqlTrimmed, "select "))
             {
@@ -536,9 +538,9 @@ namespace Fennedor.Common.Context
                 return false;
             }
             
-            string sqlTrimmed = sql.Trim();
-            // The trailing space is part of each prefix, so "insert\n" or "delete" alone does not
-            // count as CRUD and goes to the read methods instead.
+            // Any whitespace after the keyword counts as the space that ends it, so "insert\n"
+            // counts as CRUD; "delete" alone does not and goes to the read methods instead.
+            string sqlTrimmed = Regex.Replace(sql.Trim(), "\\s", " ");
             if (StringUtil.StartsWithIgnoreCase(sqlTrimmed, "insert ") ||
                 StringUtil.StartsWithIgnoreCase(sqlTrimmed, "update ") ||
                 StringUtil.StartsWithIgnoreCase(sqlTrimmed, "delete "))
@@ -556,7 +558,7 @@ namespace Fennedor.Common.Context
                 return false;
             }
             
-            string sqlTrimmed = sql.Trim();
+            string sqlTrimmed = Regex.Replace(sql.Trim(), "\\s", " ");
             if (StringUtil.StartsWithIgnoreCase(sqlTrimmed, "create ") ||
                 StringUtil.StartsWithIgnoreCase(sqlTrimmed, "alter ") ||
                 StringUtil.StartsWithIgnoreCase(sqlTrimmed, "grant ") ||

@@ -83,6 +83,10 @@ namespace Fennedor.Common.Context
                 {
                     sqlQuery.Append("@" + stdarray[i] + "=" + ((BlobValue)value).Value);
                 }
+                else if (value == null)
+                {
+                    sqlQuery.Append("@" + stdarray[i] + "=NULL");
+                }
                 else
                 {
                     string replacedSQLQuote = ReplaceSQLQuote(value.ToString());

@@ -229,10 +229,11 @@ namespace Fennedor.Common.Context
                                 if (method != null)
                                 {
                                     object ret2 = method.Invoke(currentValue, null);
-                                    if (ret2 != null)
+                                    if (ret2 == null)
                                     {
-                                        currentValue = ret2;
+                                        return null;
                                     }
+                                    currentValue = ret2;
                                     continue;
                                 }
                                 PropertyInfo property = currentValue.GetType().GetProperty(item.Key);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Fennedor.Common.Logger;
 using Fennedor.Common.Parser;
 using Fennedor.Common.Util;
@@ -36,10 +37,10 @@ namespace Fennedor.Common.Context
 
        public static FennedorMap ParseJSON(String s)
        {
-           // Every "null" substring is quoted, not just JSON null literals. Worked example:
-           // {"a":null} becomes {"a":"null"}, so the parser stores the string "null", but a value
-           // such as "nullable" is also altered.
-           s = s.Replace("null", "\"null\"");
+           // Only a null literal standing as a value is quoted. Worked example: {"a":null} becomes
+           // {"a":"null"}, so the parser stores the string "null"; a value such as "nullable" is
+           // left alone.
+           s = Regex.Replace(s, "(?<=[:\\[,]\\s*)null(?=\\s*[,}\\]])", "\"null\"");
            FennedorMapJSONParser p = new FennedorMapJSONParser();
            TextReader tr = new StringReader(s);
            try

@@ -83,6 +83,8 @@ namespace Fennedor.Common.Context
 			{
 				connection.Dispose();
 			}
+			// A transaction of the old connection ends with it.
+			transaction = null;
 			connection = new MySqlConnection(connectionString);
 			try
 			{
@@ -107,6 +109,7 @@ namespace Fennedor.Common.Context
 				connection.Dispose();
 			}
 			connection = null;
+			transaction = null;
 			if (connectionPool != null)
 			{
 				connectionPool.Disconnect();

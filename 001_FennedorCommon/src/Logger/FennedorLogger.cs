@@ -217,6 +217,10 @@ namespace Fennedor.Common.Logger
 							PerformancePoint.GetCurrentPerformancePoint().Log(LogLevel.WARNING, handler);
 						}
 					}
+					else
+					{
+						handler.LogPerformance(LogLevel.INFORMATION, ";" + dur + ";" + msg + ";duration=" + dur + ";start=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(start) + ";end=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(end));
+					}
 				}
 			}
 			catch (Exception e)

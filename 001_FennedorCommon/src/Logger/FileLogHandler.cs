@@ -90,6 +90,8 @@ namespace Fennedor.Common.Logger
 			    (!newLogDir.Attributes.HasFlag(FileAttributes.ReadOnly)))
 			{
 				this.logFileDirectory = newLogDir.FullName;
+				// The open file belongs to the old directory; the next line opens one in the new.
+				this.CloseLog();
 				this.CreateLogFileMutex();
 			}
 			else

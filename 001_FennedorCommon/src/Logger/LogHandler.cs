@@ -249,7 +249,7 @@ namespace Fennedor.Common.Logger
 			if (StringUtil.EqualsIgnoreCase(logDateTime, "Local"))
 			{
 				DateTime dateTime = DateTime.Now;
-				string logDateTimeString = dateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+				string logDateTimeString = dateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz");
 				return LogMessage(logDateTimeString + "\t");
 			}
 			else

@@ -1,7 +1,7 @@
 namespace Fennedor.Common.Logger
 {
 	/// <summary>
-	/// Lower values are more severe; ERROR and EXCEPTION share 3, and TRACE is 0, below FATAL.
+	/// Lower values are more severe; ERROR and EXCEPTION share 3, and TRACE, the most verbose, is 10.
 	/// </summary>
 	public enum LogLevel
 	{
@@ -15,6 +15,6 @@ namespace Fennedor.Common.Logger
 		INFORMATION = 7,
         INFORMATIONDEBUG = 8,
 		DEBUG = 9,
-		TRACE = 0
+		TRACE = 10
 	}
 }

@@ -116,9 +116,8 @@ namespace Fennedor.Common.Parser
 
                     case JSONParserEvent.VALUE_EVENT:
                         valueString = parser.GetLastQuoteString();
-                        // Decode runs before the type check, so a null value string from an
-                        // unquoted value throws here.
-                        string valueStringDecoded = this.DecodeJSON(valueString);
+                        // An unquoted value has no string and is stored as null.
+                        string valueStringDecoded = valueString == null ? null : this.DecodeJSON(valueString);
                         if (currentElement is FennedorMap)
                         {
                             ((FennedorMap)currentElement).SetValue(keyString, valueStringDecoded);

@@ -211,9 +211,9 @@ namespace Fennedor.Common.Parser
                         if (((this.quoteStartIndex < 0) || (this.quoteEndIndex >= 0)))
                         {
                             // Returns a VALUE event with a null string when a key is followed by a
-                            // comma instead of a quoted value, so unquoted numbers, booleans and
-                            // null are not captured.
-                            if (this.lastEvent == JSONParserEvent.KEY_EVENT && this.lastQuoteString != null)
+                            // comma instead of a quoted value (the key's string was cleared when it
+                            // was returned), so unquoted numbers, booleans and null are not captured.
+                            if (this.lastEvent == JSONParserEvent.KEY_EVENT && this.lastQuoteString == null)
                             {
                                 this.lastEvent = JSONParserEvent.VALUE_EVENT;
                                 this.nextEvent = true;

@@ -14,8 +14,8 @@ namespace Fennedor.Common.Printer
 
         public void Print(string content)
         {
-            // A new off-screen browser is made for each call; a second Print before the first page
-            // completes replaces the field, so the earlier page is not printed.
+            // A new off-screen browser is made for each call; each one prints its own page when it
+            // completes.
             webBrowser = new WebBrowser();
             webBrowser.DocumentText = content;
             // Printing waits for DocumentCompleted because the page loads asynchronously.
@@ -29,7 +29,7 @@ namespace Fennedor.Common.Printer
 
         void webBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            webBrowser.Print();
+            ((WebBrowser)sender).Print();
             // Clears the field so each completed page prints once.
             webBrowser = null;
         }

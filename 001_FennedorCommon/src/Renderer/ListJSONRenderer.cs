@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace Fennedor.Common.Renderer
@@ -25,7 +26,7 @@ namespace Fennedor.Common.Renderer
             {
                 T item = this.list[i];
                 writer.Write("\"");
-                // Only backslashes and double quotes are escaped, and a null item throws here.
+                // A null item throws here.
                 writer.Write(EncodeJSON(item.ToString()));
                 writer.Write("\"");
                 if (i< this.list.Count-1 )
@@ -47,6 +48,8 @@ namespace Fennedor.Common.Renderer
             // to each quote would be doubled again.
             value = value.Replace("\\", "\\\\");
             value = value.Replace("\"", "\\\"");
+            // Control characters such as a newline or tab are written as \uXXXX escapes.
+            value = Regex.Replace(value, "[\\x00-\\x1f]", m => "\\u" + ((int)m.Value[0]).ToString("x4"));
             return value;
         }
     }

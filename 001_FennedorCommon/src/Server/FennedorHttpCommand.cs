@@ -308,11 +308,8 @@ namespace Fennedor.Common.Server {
 
             output1.Close();
 
-            // The buffered text is turned into bytes with the system default encoding and those
-            // bytes are read back as UTF-8. Non-ASCII output is preserved only when the default
-            // encoding is UTF-8.
-            byte[] bytesDefaultEncoding = Encoding.Default.GetBytes(output.ToString());
-            string stringBack = Encoding.UTF8.GetString(bytesDefaultEncoding);
+            // The buffered text is written as it is; the writer below encodes it as UTF-8.
+            string stringBack = output.ToString();
 
             Console.WriteLine(stringBack);
             StreamWriter sw = new StreamWriter(httpResponse.OutputStream, Encoding.UTF8);
@@ -332,7 +329,7 @@ namespace Fennedor.Common.Server {
         private string TuneUrl(string url) {
             url = url.Replace('/', Path.DirectorySeparatorChar);
             url = HttpUtility.UrlDecode(url, Encoding.UTF8); 
-            url = url.Substring(1);
+            url = url.Length > 0 ? url.Substring(1) : url;
             return url;
         }
 

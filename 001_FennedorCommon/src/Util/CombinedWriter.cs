@@ -22,6 +22,7 @@ namespace Fennedor.Common.Util
 
     public override void Write(string value){
       console.Write(value);
+      base.Write(value);
     }
 
     public override void WriteLine() {
@@ -30,9 +31,10 @@ namespace Fennedor.Common.Util
 
     public override void WriteLine(string value){
         console.WriteLine(value);
-      // Empty lines go only to the console; other lines go to both.
+      // Empty lines go only to the console; other lines go to both. The file copy is written
+      // through base.Write, which does not come back to Write above on any runtime.
       if( value != "" ){
-            base.WriteLine(value);    
+            base.Write(value + NewLine);    
       }
     }
     public  void Dispose()
