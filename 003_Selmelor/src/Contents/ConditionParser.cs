@@ -110,7 +110,8 @@ namespace Selmelor.Contents
                case '\n':
                   line++;
                   col = 0;
-                  break;
+                  // The next line starts at column 0, so the count below is skipped.
+                  continue;
                // A space ends a token. If the text since lastIndex forms a node its event is
                // returned now; otherwise scanning continues.
                case ' ':
