@@ -15,6 +15,7 @@ namespace SelmelorTests
 			Assert.NotEqual("pager 1234", secret);
 			Assert.Equal("pager 1234", Crypt.Decrypt(secret));
 			Assert.Equal("pager 1234", Crypt.Decrypt64(Crypt.Encrypt64("pager 1234")));
+			Assert.Equal("€uro été", Crypt.Decrypt64(Crypt.Encrypt64("€uro été")));
 			Assert.Null(Crypt.Decrypt(secret.Substring(0, 3) + (char)(secret[3] ^ 1) + secret.Substring(4)));
 
 			byte[] check = Encoding.ASCII.GetBytes("123456789");

@@ -92,6 +92,15 @@ namespace SelmelorTests
 			Assert.Equal("nullable null", map.GetValue("a") + " " + map.GetValue("b"));
 		}
 
+		[Fact]
+		public void CookieParserKeepsEqualsInValues()
+		{
+			FennedorMapCookieParser parser = new FennedorMapCookieParser();
+			parser.Parse("a=1; token=YWI=; flag");
+			Assert.Equal("1 YWI=", parser.FennedorMap.GetValue("a") + " " + parser.FennedorMap.GetValue("token"));
+			Assert.Equal(2, parser.FennedorMap.Count);
+		}
+
 		public class Holder
 		{
 			public string Name { get { return "holder"; } }

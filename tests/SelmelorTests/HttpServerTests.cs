@@ -44,11 +44,13 @@ namespace SelmelorTests
 		class TextCommand : FennedorCommandAdapter
 		{
 			public bool Fail;
+			public bool FailAfterWriting;
 
 			public override ICommand Clone()
 			{
 				TextCommand command = new TextCommand();
 				command.Fail = Fail;
+				command.FailAfterWriting = FailAfterWriting;
 				return command.Assign(this);
 			}
 
@@ -60,6 +62,10 @@ namespace SelmelorTests
 				}
 				byte[] bytes = Encoding.UTF8.GetBytes("ran");
 				((HttpListenerResponse)response).OutputStream.Write(bytes, 0, bytes.Length);
+				if (FailAfterWriting)
+				{
+					throw new InvalidOperationException("fails midway");
+				}
 			}
 		}
 
@@ -248,6 +254,23 @@ namespace SelmelorTests
 		}
 
 		[Fact]
+		public void AsyncCommandEndsAReplyThatFailsAfterItBegan()
+		{
+			using (Site site = new Site())
+			{
+				site.Context.CommandFactory.AddCommand("/half", new TextCommand { Allowed = true, FailAfterWriting = true });
+				string url = "http://127.0.0.1:" + TestSupport.FreePort() + "/";
+				HttpListener listener = new HttpListener();
+				listener.Prefixes.Add(url);
+				listener.Start();
+				site.Client.GetAsync(url + "half");
+				HttpListenerContext context = listener.GetContext();
+				new FennedorAsyncHttpCommand(site.Context, listener, context).Run();
+				listener.Close();
+			}
+		}
+
+		[Fact]
 		public void RunsAspxPagesWithQueryFormAndUtf8()
 		{
 			using (Site site = new Site())
@@ -256,6 +279,12 @@ namespace SelmelorTests
 				Assert.Equal("q=été f= été", site.Text("/page.aspx?q=%C3%A9t%C3%A9").Trim());
 				HttpResponseMessage response = site.Client.PostAsync(site.Url + "/page.aspx", new FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("f", "€uro") })).Result;
 				Assert.Equal("q= f=€uro été", response.Content.ReadAsStringAsync().Result.Trim());
+
+				// A host that fails gives 500, not the page's source.
+				FennedorAspNetRuntimeProxy.Stop(site.Context.AspNet);
+				response = site.Get("/page.aspx");
+				Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+				Assert.DoesNotContain("Page Language", response.Content.ReadAsStringAsync().Result);
 			}
 		}
 	}

@@ -94,7 +94,7 @@ namespace SelmelorTests
 		}
 
 		[Fact]
-		public void NewLogFolderTakesTheNextLines()
+		public void FileHandlerWritesBracesAndFollowsNewFolder()
 		{
 			runner = "LoggingTest_Folder";
 			string first = Path.Combine(LogDir, "first");
@@ -104,6 +104,8 @@ namespace SelmelorTests
 			FileLogHandler handler = new FileLogHandler { Identity = runner, LogLevel = LogLevel.INFORMATION };
 			handler.SetLogFile(first, 100000);
 			handler.WriteLine(LogLevel.INFORMATION, "one");
+			handler.Write("plain {text}");
+			Assert.Contains("plain {text}", ReadLog(LogFile(first, runner, 'a')));
 			handler.SetLogFile(second, 100000);
 			handler.WriteLine(LogLevel.INFORMATION, "two");
 			Assert.Contains("two", ReadLog(LogFile(second, runner, 'a')));

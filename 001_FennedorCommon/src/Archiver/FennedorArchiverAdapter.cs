@@ -115,6 +115,11 @@ namespace Fennedor.Common.Archiver
 		{
 			// attempt to get log handler if exists
 			FennedorLogHandler _logHandler = (FennedorLogHandler)FennedorContext.CurrentContext.LogHandler;
+			if (_logHandler == null)
+			{
+				// Without a log handler cleanup is disabled, as GetFilesReadyForCleanupArchive warns.
+				return;
+			}
 
 			// get all archive files ready for cleanup
 			String[] files = GetFilesReadyForCleanupArchive();

@@ -61,8 +61,7 @@ namespace Fennedor.Common.Command
             {
                 responseMap.SetValue("status", "failure");
                 responseMap.SetValue("statusmessage", "Oops this is an error, we did not find resource " + httpRequest.Url.PathAndQuery);
-                // HttpServerContext may be null here; the branch below it reads that property
-                // without this check.
+                // HttpServerContext may be null here, as in the branch below.
                 if (currentContext.HttpServerContext != null)
                 {
                     responseMap.SetValue("applicationRoot", currentContext.HttpServerContext.ApplicationRoot);
@@ -71,7 +70,11 @@ namespace Fennedor.Common.Command
                 return;
             }
 
-            // serve the default document
+            // serve the default document, which only a server context has
+            if (currentContext.HttpServerContext == null)
+            {
+                return;
+            }
             string localFilePath = currentContext.HttpServerContext.DocumentRoot;
             if (!File.Exists(localFilePath))
             {

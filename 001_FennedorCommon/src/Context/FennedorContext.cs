@@ -164,12 +164,12 @@ namespace Fennedor.Common.Context
             for (int i = 0; i < args.Length; i++)
             {
                 StringBuilder arg = new StringBuilder(args[i]);
-                if (arg[0] == '–') // e-dash
+                if (arg.Length > 0 && arg[0] == '–') // e-dash
                 {
                     arg[0] = '-';
                 }
                 context.fennedorArgsList.Add(arg.ToString());
-                if (arg[0] == '-' && i < args.Length - 1)
+                if (arg.Length > 0 && arg[0] == '-' && i < args.Length - 1)
                 {
                     StringBuilder arg2 = new StringBuilder(args[i + 1]);
                     if (arg2.Length > 0)
@@ -248,6 +248,7 @@ namespace Fennedor.Common.Context
             }
             catch (Exception)
             {
+                ExitImmediate();
             }
         }
 
@@ -260,6 +261,8 @@ namespace Fennedor.Common.Context
             }
             catch (Exception)
             {
+                // Without a console to free the process still exits.
+                Environment.Exit(0);
             }
         }
 

@@ -169,9 +169,10 @@ namespace Fennedor.Common.Context
             cloneDataBase.delete = this.delete;
 
             cloneDataBase.validate = this.validate;
+            cloneDataBase.master = this.master;
+            cloneDataBase.sqlCommandTimeoutSeconds = this.sqlCommandTimeoutSeconds;
             
-            // The clone gets a fresh, unconnected connection object with the same settings. Master
-            // is not copied and keeps its constructor value of true.
+            // The clone gets a fresh, unconnected connection object with the same settings.
             cloneDataBase.databaseConnection = this.databaseConnection.Clone();
             
             return cloneDataBase;

@@ -103,8 +103,7 @@ namespace Fennedor.Common.Context
 
 		/// <summary>
 		/// Renders to a string before taking the lock, so the file write is the only work done
-		/// under the lock; there are 5 write attempts with no pause, and if all fail the error is
-		/// only logged.
+		/// under the lock; there are 5 write attempts with no pause, and if all fail it throws.
 		/// </summary>
 		public void Save()
 		{
@@ -128,6 +127,10 @@ namespace Fennedor.Common.Context
 						{
 							FennedorLogger.LogException(exc);
 						}
+					}
+					if (n > maxTries)
+					{
+						throw new Exception("Could not open file " + path + " for write");
 					}
 				}
 			}

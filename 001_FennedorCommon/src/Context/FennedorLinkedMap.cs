@@ -101,7 +101,7 @@ namespace Fennedor.Common.Context
                 if (val is FennedorMap)
                 {
                     FennedorMap _val = (FennedorMap)val;
-                    string s1 = pre1 + ((key == null) ? null : key.ToString()) + "\n" + _val.ToStringLines(indent + 2);
+                    string s1 = ((key == null) ? null : key.ToString()) + "\n" + _val.ToStringLines(indent + 2);
                     result += s1;
                     result += "\n";
                 }

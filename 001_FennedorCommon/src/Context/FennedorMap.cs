@@ -524,12 +524,17 @@ namespace Fennedor.Common.Context
             return true;
         }
         /// <summary>
-        /// Reference-based hash while Equals compares contents, so two equal maps can give
-        /// different hash codes; hash-based collections will not treat them as the same key.
+        /// Built from the contents, as Equals compares them, so equal maps give equal hash codes.
+        /// The entries are summed, so their order does not matter.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            foreach (KeyValuePair<string, object> me in this.map)
+            {
+                hash += me.Key.GetHashCode() * 31 + (me.Value == null ? 0 : me.Value.GetHashCode());
+            }
+            return hash;
         }
 
         public virtual bool HasKey(string key)

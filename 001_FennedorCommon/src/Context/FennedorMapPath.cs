@@ -203,7 +203,7 @@ namespace Fennedor.Common.Context
                                     }
                                     return null;
                                 }
-                                if (type.IsSubclassOf(typeof(FennedorContext)))
+                                if (typeof(FennedorContext).IsAssignableFrom(type))
                                 {
                                     PropertyInfo currentContextProperty = type.GetProperty("CurrentContext");
                                     if (currentContextProperty != null)

@@ -21,6 +21,8 @@ namespace Fennedor.Common.Context
 		/// <param name = "scheduledTasksMap">the task map produced by config</param>
 		public void Init(FennedorMap scheduledTasksMap)
 		{
+			// Taken here, where the calling assembly is the one that asked for the tasks.
+			Assembly callingAssembly = Assembly.GetCallingAssembly();
 			foreach (string scheduledTaskKey in scheduledTasksMap.GetKeyArray())
 			{
 				FennedorMap scheduledTaskMap = scheduledTasksMap.GetFennedorMap(scheduledTaskKey);
@@ -42,7 +44,7 @@ namespace Fennedor.Common.Context
 				try
 				{
 					//Create task
-					ITask task = CreateTask(scheduledTaskClass);
+					ITask task = CreateTask(scheduledTaskClass, callingAssembly);
 
 					if (task == null)
 					{
@@ -122,7 +124,7 @@ namespace Fennedor.Common.Context
 			return this.scheduledTaskLinkedMap.GetFennedorMap(taskKey);
 		}
 
-		private ITask CreateTask(string taskClass)
+		private ITask CreateTask(string taskClass, Assembly callingAssembly)
 		{
 			//Try the executing assembly.
 			try
@@ -136,7 +138,7 @@ namespace Fennedor.Common.Context
 			//Try the calling assembly.
 			try
 			{
-				return ReflectionUtil.CreateInstance<ITask>(Assembly.GetCallingAssembly(), taskClass);
+				return ReflectionUtil.CreateInstance<ITask>(callingAssembly, taskClass);
 			}
 			catch (Exception)
 			{

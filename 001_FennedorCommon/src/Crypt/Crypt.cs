@@ -91,15 +91,15 @@ namespace Fennedor.Common.Crypt
 			//Encrypt the body
 			for (i = 0; i < len; i++)
 			{
-				//Take the character bits and swap the two halves.
+				//Take the character's low byte bits and swap the two halves.
 				byte tmp = Crypt.SwitchByteParts((byte)str[i]);
 
 				//Then do the standard encryption
 				//to prevent byte stream comparison
 				tmp ^= Crypt.BIT_KEY;
 
-				//Add it to the string
-				res += ((char)tmp).ToString();
+				//Add it to the string, with the character's high byte kept as it is
+				res += ((char)((str[i] & 0xFF00) | tmp)).ToString();
 			}
 
 			//Compute the checksum and add it to the end after the encrypted string
@@ -174,8 +174,8 @@ namespace Fennedor.Common.Crypt
 				//Take the character bits and swap the two halves.
 				tmp = Crypt.SwitchByteParts(tmp);
 
-				//Add it to the string
-				res += ((char)tmp).ToString();
+				//Add it to the string, with the character's high byte kept as it is
+				res += ((char)((orgStr[i] & 0xFF00) | tmp)).ToString();
 			}
 
 			//Compute the checksum over the encrypted body

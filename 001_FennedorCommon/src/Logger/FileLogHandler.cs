@@ -178,6 +178,8 @@ namespace Fennedor.Common.Logger
 				                                           FileMode.OpenOrCreate,
 				                                           FileAccess.Write,
 				                                           FileShare.ReadWrite);
+				//Start at the end, so a writer on a file that has content writes no byte order mark
+				tempfileStream.Seek(0, SeekOrigin.End);
 
 				//Create the StreamWriter
 				StreamWriter tempStreamWriter = new StreamWriter(tempfileStream, Encoding.UTF8);

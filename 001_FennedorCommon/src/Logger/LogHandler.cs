@@ -121,8 +121,12 @@ namespace Fennedor.Common.Logger
 				return;
 			}
 
-			//Get the label;s
-			string logMessage = String.Format(logText, values);
+			//Get the label;s, formatted only when values are given, as in WriteLine
+			string logMessage = logText;
+			if ((values != null) && (values.Length != 0))
+			{
+				logMessage = String.Format(logText, values);
+			}
 
 			//Send the message
 			this.LogMessage(logMessage);

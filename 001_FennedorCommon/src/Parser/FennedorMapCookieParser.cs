@@ -39,9 +39,9 @@ namespace Fennedor.Common.Parser
           string[] items = Fennedor.Common.Util.StringUtil.Split(s, ";");
           foreach (string item in items)
           {
-              string[] itemComponents = Fennedor.Common.Util.StringUtil.Split(item, "=");
-              // A pair that does not split into exactly two parts is skipped; this includes a
-              // value that itself contains '='.
+              // Only the first '=' separates name and value, so a value may contain '='. An item
+              // without '=' is skipped.
+              string[] itemComponents = item.Split(new char[] { '=' }, 2);
               if (itemComponents.Length == 2)
               {
                   fennedorMap.SetValue(Fennedor.Common.Util.StringUtil.Trim(itemComponents[0]), Fennedor.Common.Util.StringUtil.Trim(itemComponents[1]));

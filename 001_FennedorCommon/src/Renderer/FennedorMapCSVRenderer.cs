@@ -95,8 +95,8 @@ namespace Fennedor.Common.Renderer {
             }
         }
         /// <summary>
-        /// Writes a header row. Each name is wrapped in quotes, and names that need quoting get a
-        /// second pair from StringToCSVCell.
+        /// Writes a header row. Each name is wrapped in quotes, once: names that need quoting get
+        /// theirs from StringToCSVCell.
         /// </summary>
         public void Render(string[] keys, TextWriter writer) {
             if (keys == null) {
@@ -109,9 +109,7 @@ namespace Fennedor.Common.Renderer {
                 if (i > 0) {
                     writer.Write(this.separator);
                 }				
-                writer.Write("\"");
-                writer.Write(csv);
-                writer.Write("\"");
+                writer.Write(csv.StartsWith("\"") ? csv : "\"" + csv + "\"");
             }
         }
         /// <summary>

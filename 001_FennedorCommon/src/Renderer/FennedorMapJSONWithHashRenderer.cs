@@ -186,7 +186,7 @@ namespace Fennedor.Common.Renderer
                         String o = list[j];
 
                         // Each string is quoted and escaped one level deeper than the brackets.
-                        writer.Write(indent2 + "  \"" + EncodeJSON(o) + "\"");
+                        writer.Write(indent2 + "  \"" + EncodeJSON(o ?? "null") + "\"");
 
                         if (j < list.Count - 1)
                         {
@@ -321,8 +321,9 @@ namespace Fennedor.Common.Renderer
                 }
                 else
                 {
-                    // Any element that is not a map or an object list is written through ToString.
-                    writer.Write(indent2 + "  \"" + EncodeJSON(o.ToString()) + "\"");
+                    // Any element that is not a map or an object list is written through ToString; a
+                    // null one as the text null, like a null value.
+                    writer.Write(indent2 + "  \"" + EncodeJSON(o == null ? "null" : o.ToString()) + "\"");
                 }
 
                 if (j < objectList.Count - 1)

@@ -70,9 +70,8 @@ namespace Fennedor.Common.Scheduler {
             System.Threading.Tasks.Task.Run(() => {
                 this.task.Run();
             });
-            // Complete is raised without a null check, so firing with no subscriber throws
-            // NullReferenceException.
-            Complete(this, e);
+            // Complete is raised only when someone subscribed.
+            Complete?.Invoke(this, e);
         }
     }
 }

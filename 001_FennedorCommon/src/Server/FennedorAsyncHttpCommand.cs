@@ -40,14 +40,21 @@ namespace Fennedor.Common.Server
                 cmd.ServerContext = serverContext;
                 cmd.Execute(listenerContext.Request, listenerContext.Response);
                 // The response is closed on both paths, so the client always gets a reply, with
-                // 500 after a failure.
+                // 500 after a failure, or is cut off when the failure came after the reply began.
                 listenerContext.Response.Close();
             }
             catch (Exception e)
             {
                 Fennedor.Common.Logger.FennedorLogger.LogError("FennedorHttpServer.ListenerCallback, exception " + e.ToString());
-                listenerContext.Response.StatusCode = 500;
-                listenerContext.Response.Close();
+                try
+                {
+                    listenerContext.Response.StatusCode = 500;
+                    listenerContext.Response.Close();
+                }
+                catch (Exception)
+                {
+                    listenerContext.Response.Abort();
+                }
             }
         }
     }

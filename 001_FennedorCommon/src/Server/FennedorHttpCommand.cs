@@ -197,8 +197,8 @@ namespace Fennedor.Common.Server {
             var listenerContext = serverContext.ListenerContext;
             try {
                 string[] parts = fileName1.Split('?');
-                // .aspx pages go to the ASP.NET host only when one is configured. Otherwise, or if
-                // the host throws, the page is sent as a plain file.
+                // .aspx pages go to the ASP.NET host only when one is configured, otherwise the page
+                // is sent as a plain file. If the host throws, the answer is 500.
                 if (this.serverContext.AspNet != null && parts[0].EndsWith(".aspx", true, null)) {
                     this.RunAspNetRequest(parts[0], httpRequest, httpResponse);
                     return;
@@ -206,6 +206,8 @@ namespace Fennedor.Common.Server {
             }
             catch (Exception e) {
                 FennedorLogger.LogError("FennedorHttpCommand.Execute, exception = " + e.ToString());
+                httpResponse.StatusCode = 500;
+                return;
             }
             httpResponse.StatusCode = 200;
             httpResponse.Headers["Cache-Control"] = "no-cache";

@@ -225,8 +225,9 @@ namespace Fennedor.Common.Server
             // Runs until the listener stops or the context is killed.
             while (listener.IsListening && !currentContext.Killed)
             {
+                HttpListenerContext httpListenerContext = null;
                 try {
-                    HttpListenerContext httpListenerContext = this.listener.GetContext();
+                    httpListenerContext = this.listener.GetContext();
                     // These response settings are applied before the request reaches a worker.
                     httpListenerContext.Response.SendChunked = false;
                     httpListenerContext.Response.KeepAlive = true;
@@ -238,9 +239,22 @@ namespace Fennedor.Common.Server
                     }
                     currentContext.HttpThreadPoolExecutor.Execute(new ListenerRunnable((FennedorHttpServerContext)serverContext, httpListenerContext));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    
+                    // A request that was accepted but not handed on is answered with 500.
+                    if (httpListenerContext != null)
+                    {
+                        FennedorLogger.LogException(e);
+                        try
+                        {
+                            httpListenerContext.Response.StatusCode = 500;
+                            httpListenerContext.Response.Close();
+                        }
+                        catch (Exception)
+                        {
+                            httpListenerContext.Response.Abort();
+                        }
+                    }
                 }          
 
             }

@@ -28,13 +28,12 @@ public class FennedorIniFile
 	{
 		DirectoryInfo dirInfo = new DirectoryInfo(Environment.CurrentDirectory);
 		string fileName = Path.Combine(dirInfo.FullName, iniFileName);
-		if(!File.Exists(fileName))
+		// Parent is null at a drive root, so the search stops there with the not-found message.
+		if(!File.Exists(fileName) && dirInfo.Parent != null)
 		{
-			// Parent is null at a drive root, so starting there throws a NullReferenceException
-			// instead of the not-found message.
 			fileName = Path.Combine(dirInfo.Parent.FullName, iniFileName);
 		}
-		if(!File.Exists(fileName))
+		if(!File.Exists(fileName) && dirInfo.Parent != null && dirInfo.Parent.Parent != null)
 		{
 			fileName = Path.Combine(dirInfo.Parent.Parent.FullName, iniFileName);
 		}
