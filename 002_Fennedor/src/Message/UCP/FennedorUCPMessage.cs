@@ -60,8 +60,6 @@ namespace Fennedor.Message.UCP
 
         public override void Render(System.IO.TextWriter w)
         {
-            w.Write(FennedorUCP.STX);
-
             StringWriter fennedorWriter = new StringWriter();
             StringWriter headerWriter = new StringWriter();
             StringWriter dataWriter = new StringWriter();
@@ -124,6 +122,8 @@ namespace Fennedor.Message.UCP
             headerWriter.Close();
             dataWriter.Close();
 
+            // The frame is written only once it is complete, so a failure above leaves nothing on w.
+            w.Write(FennedorUCP.STX);
             w.Write(s);
             w.Write(FennedorUCP.ETX);
             w.Flush();
