@@ -129,19 +129,18 @@ namespace Fennedor.Common.Context
         {
 
             // The file is searched in the executable's folder, then its parent, then its
-            // grandparent, and the first match wins. A missing grandparent throws a null reference
-            // error.
+            // grandparent, and the first match wins. The search stops at the drive root.
             DirectoryInfo dir = (new DirectoryInfo(Application.ExecutablePath)).Parent;
             
             
             this.iniFile = Path.Combine(dir.FullName, iniFileName);
             
-            if (!File.Exists(this.iniFile))
+            if (!File.Exists(this.iniFile) && dir.Parent != null)
             {
                 this.iniFile = Path.Combine(dir.Parent.FullName, iniFileName);
             }
 
-            if (!File.Exists(this.iniFile))
+            if (!File.Exists(this.iniFile) && dir.Parent != null && dir.Parent.Parent != null)
             {
                 this.iniFile = Path.Combine(dir.Parent.Parent.FullName, iniFileName);
             }
@@ -174,12 +173,12 @@ namespace Fennedor.Common.Context
             
             this.iniFile = Path.Combine(dir.FullName, iniFileName);
             
-            if (!File.Exists(this.iniFile))
+            if (!File.Exists(this.iniFile) && dir.Parent != null)
             {
                 this.iniFile = Path.Combine(dir.Parent.FullName, iniFileName);
             }
 
-            if (!File.Exists(this.iniFile))
+            if (!File.Exists(this.iniFile) && dir.Parent != null && dir.Parent.Parent != null)
             {
                 this.iniFile = Path.Combine(dir.Parent.Parent.FullName, iniFileName);
             }

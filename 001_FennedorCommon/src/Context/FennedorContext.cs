@@ -463,7 +463,9 @@ namespace Fennedor.Common.Context
 
         public int GetLastSystemError()
         {
-            return GetLastError();
+            // The runtime keeps the error of the last native call; calling GetLastError now could
+            // read one that the runtime itself has overwritten since.
+            return Marshal.GetLastWin32Error();
         }
 
         public string GetLastSystemErrorMessage(int lastErrorCode)

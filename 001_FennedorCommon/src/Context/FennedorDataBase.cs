@@ -464,7 +464,16 @@ namespace Fennedor.Common.Context
             // throws, because the connection is null.
             FennedorDataBase newDataBase = this.Clone();
             newDataBase.Connect();
-            newDataBase.databaseConnection.BeginTransaction();
+            try
+            {
+                newDataBase.databaseConnection.BeginTransaction();
+            }
+            catch (Exception)
+            {
+                // The clone's own connection is closed again when no transaction starts on it.
+                newDataBase.Disconnect();
+                throw;
+            }
 
             return newDataBase;
         }
@@ -523,10 +532,9 @@ namespace Fennedor.Common.Context
 
                     return map;
                 }
-                // The returned map gets "Connected" set to true whenever a connection object
-                // exists, even if it was never opened.
+                // The returned map's "Connected" tells whether the connection is open.
                 FennedorMap fennedorMap = databaseConnection.MemoryMap;
-                fennedorMap.SetValue("Connected", true);
+                fennedorMap.SetValue("Connected", databaseConnection.IsConnected());
 
                 return fennedorMap;
             }

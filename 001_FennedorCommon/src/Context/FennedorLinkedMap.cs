@@ -14,9 +14,9 @@ namespace Fennedor.Common.Context
     public class FennedorLinkedMap : FennedorMap
     {
         /// <summary>
-        /// Keeps keys in insertion order next to the base dictionary. It is only updated by
-        /// Add(string, object) and Clear, so SetValue, Remove and writes through Map leave the two
-        /// out of step.
+        /// Keeps keys in insertion order next to the base dictionary. It is updated by
+        /// Add(string, object), SetValue, Remove and Clear; writes through Map leave the two out of
+        /// step.
         /// </summary>
         protected ArrayList linkedKeys;
 
@@ -34,6 +34,21 @@ namespace Fennedor.Common.Context
                 linkedKeys.Add(key);
             }
             base.SetValue(key, value);
+        }
+
+        public override void SetValue(String key, Object value)
+        {
+            if (key != null && !HasKey(key))
+            {
+                linkedKeys.Add(key);
+            }
+            base.SetValue(key, value);
+        }
+
+        public override void Remove(String key)
+        {
+            base.Remove(key);
+            linkedKeys.Remove(key);
         }
 
         /// <summary>

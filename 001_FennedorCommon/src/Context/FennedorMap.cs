@@ -1072,14 +1072,13 @@ namespace Fennedor.Common.Context
             int len = 0;
             foreach (var pair in map)
             { 
-                // The prefix is written here and again in the null and nested-map branches, so
-                // those lines end up indented twice.
+                // The prefix is written here once for each entry.
                 result += pre1;
                 string key = pair.Key;
                 object val = pair.Value; 
                 if (val == null)
                 {
-                    result += pre1 + key + ("=null\n");
+                    result += key + ("=null\n");
                 }
                 else
                 {
@@ -1087,7 +1086,7 @@ namespace Fennedor.Common.Context
                     if (val is FennedorMap)
                     {
                         FennedorMap _val = (FennedorMap)val;
-                        string s1 = pre1 + key + "\n" + _val.ToStringLines(indent + 2);
+                        string s1 = key + "\n" + _val.ToStringLines(indent + 2);
                         result += s1;
                         result += "\n";
                     }
@@ -1106,8 +1105,8 @@ namespace Fennedor.Common.Context
                             }
                             else
                             {
-                                // A null item inside the list throws NullReferenceException here.
-                                result += item.ToString();
+                                // A null item is written as null.
+                                result += item == null ? "null" : item.ToString();
                             }
                             result += ";";
                         }

@@ -126,12 +126,13 @@ namespace Fennedor.Common.Context
 
 		private ITask CreateTask(string taskClass, Assembly callingAssembly)
 		{
-			//Try the executing assembly.
+			//Try the executing assembly. Only a class that is not found moves on to the next
+			//assembly; any other failure reaches Init, which logs it.
 			try
 			{
 				return ReflectionUtil.CreateInstance<ITask>(Assembly.GetExecutingAssembly(), taskClass);
 			}
-			catch (Exception)
+			catch (TypeLoadException)
 			{
 			}
 
@@ -140,7 +141,7 @@ namespace Fennedor.Common.Context
 			{
 				return ReflectionUtil.CreateInstance<ITask>(callingAssembly, taskClass);
 			}
-			catch (Exception)
+			catch (TypeLoadException)
 			{
 			}
 
@@ -149,7 +150,7 @@ namespace Fennedor.Common.Context
 			{
 				return ReflectionUtil.CreateInstance<ITask>(Assembly.GetEntryAssembly(), taskClass);
 			}
-			catch (Exception)
+			catch (TypeLoadException)
 			{
 			}
 			return null;

@@ -82,7 +82,7 @@ namespace Fennedor.Common.Logger
 		{
 			//Canonicalize it.
 			string newLogDirectory = logFileDirectory;
-			newLogDirectory.TrimEnd(Path.DirectorySeparatorChar);
+			newLogDirectory = newLogDirectory.TrimEnd(Path.DirectorySeparatorChar);
 			DirectoryInfo newLogDir = new DirectoryInfo(newLogDirectory);
 
 			//Validate it
@@ -377,6 +377,7 @@ namespace Fennedor.Common.Logger
 				{
 					//Ignore it.
 				}
+				this.logFileMutex.Close();
 			}
 
 			//Create it here

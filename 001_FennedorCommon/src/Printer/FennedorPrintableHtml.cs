@@ -30,6 +30,7 @@ namespace Fennedor.Common.Printer
         void webBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             ((WebBrowser)sender).Print();
+            ((WebBrowser)sender).Dispose();
             // Clears the field so each completed page prints once.
             webBrowser = null;
         }

@@ -61,7 +61,10 @@ namespace Fennedor.Common.Renderer
             {
                 // An empty barcode string or an unknown format name is not rejected here; it
                 // reaches the writer, which may throw for text its symbology cannot encode.
-                barcodeWriter.Write(barcode).Save(stream, imageFormat);
+                using (System.Drawing.Bitmap bitmap = barcodeWriter.Write(barcode))
+                {
+                    bitmap.Save(stream, imageFormat);
+                }
             }
             catch (Exception e)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using Fennedor.Common.Context;
@@ -80,7 +81,7 @@ namespace Fennedor.Common.Renderer
                 // Render key: hashcode
                 //
                 writer.Write(indent2 + "\"");
-                writer.Write(hashKey);
+                writer.Write(EncodeJSON(hashKey));
                 writer.Write("\"");
                 writer.Write(":");
                 writer.Write("\"");
@@ -107,7 +108,7 @@ namespace Fennedor.Common.Renderer
                 // Render key: value
                 //
                 writer.Write(indent2 + "\"");
-                writer.Write(currKey);
+                writer.Write(EncodeJSON(currKey));
                 writer.Write("\"");
                 writer.Write(":");
 
@@ -360,6 +361,8 @@ namespace Fennedor.Common.Renderer
             // Line breaks become spaces, so the original text cannot be fully recovered.
             value = value.Replace("\n", " ");
             value = value.Replace("\r", " ");
+            // Other control characters such as a tab are written as \uXXXX escapes.
+            value = Regex.Replace(value, "[\\x00-\\x1f]", m => "\\u" + ((int)m.Value[0]).ToString("x4"));
             return value;
         }
     }

@@ -64,9 +64,11 @@ namespace Fennedor.Common.Scheduler {
         /// finishes.
         /// </summary>
         private void TimerElapsed(object sender, ElapsedEventArgs e) {
-            this.timer.Stop();
-            this.timer.Elapsed -= new ElapsedEventHandler(this.TimerElapsed);
-            this.timer = null;
+            // The timer that fired is the sender; the field may already hold a newer one.
+            System.Timers.Timer elapsedTimer = (System.Timers.Timer)sender;
+            elapsedTimer.Stop();
+            elapsedTimer.Elapsed -= new ElapsedEventHandler(this.TimerElapsed);
+            System.Threading.Interlocked.CompareExchange(ref this.timer, null, elapsedTimer);
             System.Threading.Tasks.Task.Run(() => {
                 this.task.Run();
             });

@@ -30,29 +30,32 @@ namespace Fennedor.Common.Scheduler {
             }
         }
         public void Execute(IRunnable runnable) {
-            // Checking the count and adding the thread are separate steps, so concurrent callers
-            // can push the count past max.
-            if (threadMap.Count >= this.max) {
-                throw new ThreadPoolException("busy");
-            }
             System.Threading.Thread t = new System.Threading.Thread(() => {
                 try {
                     // Key is set to the worker thread, so the entry can be removed by that key
                     // when Run returns.
                     runnable.Key = System.Threading.Thread.CurrentThread;
                     runnable.Run();
-                    System.Threading.Thread value = null;
-                    // The entry is removed only on normal completion. When Run throws, the entry
-                    // stays until Cleanup removes the dead thread.
-                    threadMap.TryRemove((System.Threading.Thread)runnable.Key, out value);
                 }
                 catch (Exception e) {
                     Fennedor.Common.Logger.FennedorLogger.LogException(e);
                 }
+                finally {
+                    // The entry is removed when Run ends, also when it throws.
+                    System.Threading.Thread value = null;
+                    threadMap.TryRemove((System.Threading.Thread)runnable.Key, out value);
+                }
             });
-            // The thread is added before Start, so its own TryRemove can never run ahead of the
-            // add.
-            threadMap[t] = t;
+            // Checking the count and adding the thread happen under one lock, so concurrent callers
+            // cannot push the count past max.
+            lock (this.threadMap) {
+                if (threadMap.Count >= this.max) {
+                    throw new ThreadPoolException("busy");
+                }
+                // The thread is added before Start, so its own TryRemove can never run ahead of the
+                // add.
+                threadMap[t] = t;
+            }
             t.Start();
         }
        

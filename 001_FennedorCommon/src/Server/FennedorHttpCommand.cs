@@ -289,9 +289,9 @@ namespace Fennedor.Common.Server {
             byte[] buffer = null;
             string contentType = null;
             if (httpRequest.HttpMethod == "POST") {
-                // A POST body is read as text and re-encoded using the request's ContentEncoding
-                // before being handed to ProcessRequest.
-                using (StreamReader sr = new StreamReader(httpRequest.InputStream)) {
+                // A POST body is read as text in the request's ContentEncoding and encoded back the
+                // same way before being handed to ProcessRequest.
+                using (StreamReader sr = new StreamReader(httpRequest.InputStream, httpRequest.ContentEncoding)) {
                     string content = sr.ReadToEnd();
                     if (content != null) {
                         buffer = httpRequest.ContentEncoding.GetBytes(content);

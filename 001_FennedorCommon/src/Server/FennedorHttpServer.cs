@@ -98,9 +98,10 @@ namespace Fennedor.Common.Server
                         Fennedor.Common.Logger.FennedorLogger.LogError("FennedorHttpServer.ListenerRunnable, exception " + e.ToString());
                         httpListenerContext.Response.StatusCode = 500;
                     }
-                    runnableStatus = RunnableStatus.STOPPED;
                 }
                 finally {
+                    // Set here, as setting the status above throws once the reply has begun.
+                    runnableStatus = RunnableStatus.STOPPED;
                     httpListenerContext.Response.Close();
                 }
             }

@@ -74,16 +74,16 @@ namespace Fennedor.Common.Server
                         listenerThread.Start(tcpListener);
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    throw e;
+                    throw;
                 }
 
                 FennedorLogger.LogInfo("FennedorTcpServer.Start, Done");
             }
             catch (Exception e)
             {
-                throw new FennedorTcpServerException(e.ToString());
+                throw new FennedorTcpServerException(e.ToString(), e);
             }
         }
 
