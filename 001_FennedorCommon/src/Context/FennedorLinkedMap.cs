@@ -38,11 +38,13 @@ namespace Fennedor.Common.Context
 
         public override void SetValue(String key, Object value)
         {
-            if (key != null && !HasKey(key))
+            // A null key goes to the base, which logs the failed write, and is never listed.
+            if (key == null)
             {
-                linkedKeys.Add(key);
+                base.SetValue(key, value);
+                return;
             }
-            base.SetValue(key, value);
+            Add(key, value);
         }
 
         public override void Remove(String key)

@@ -204,12 +204,13 @@ namespace Fennedor.Common.Logger
 				{
 					//Compute the duration
 					long dur = end - start;
+					string durationText = ";" + dur + ";" + msg + ";duration=" + dur + ";start=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(start) + ";end=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(end);
 
 					//Warn when the duration exceeds the limit.  We add semicolons so that excel won't recognize
 					//it automatically as a date (to get the raw output).
 					if (limit > 0 &&  dur > limit)
 					{
-						handler.LogPerformance(LogLevel.WARNING, ";" + dur + ";" + msg + ";duration=" + dur + ";start=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(start) + ";end=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(end));
+						handler.LogPerformance(LogLevel.WARNING, durationText);
 
 						//Log the current performance point, if any.
 						if (PerformancePoint.GetCurrentPerformancePoint()!=null)
@@ -219,7 +220,7 @@ namespace Fennedor.Common.Logger
 					}
 					else
 					{
-						handler.LogPerformance(LogLevel.INFORMATION, ";" + dur + ";" + msg + ";duration=" + dur + ";start=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(start) + ";end=" + DateTimeUtil.GetTimestampMillisDateTimeAsString(end));
+						handler.LogPerformance(LogLevel.INFORMATION, durationText);
 					}
 				}
 			}

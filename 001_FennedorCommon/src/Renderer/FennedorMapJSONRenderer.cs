@@ -56,7 +56,8 @@ namespace Fennedor.Common.Renderer
 		}
 
 		/// <summary>
-		/// The escaping of FennedorMapJSONWithHashRenderer.
+		/// The escaping of FennedorMapJSONWithHashRenderer without its \uXXXX escapes, which
+		/// FennedorMapJSONParser does not decode.
 		/// </summary>
 		private static string EncodeJSON(string value)
 		{

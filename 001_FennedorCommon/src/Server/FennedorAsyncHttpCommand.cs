@@ -46,15 +46,7 @@ namespace Fennedor.Common.Server
             catch (Exception e)
             {
                 Fennedor.Common.Logger.FennedorLogger.LogError("FennedorHttpServer.ListenerCallback, exception " + e.ToString());
-                try
-                {
-                    listenerContext.Response.StatusCode = 500;
-                    listenerContext.Response.Close();
-                }
-                catch (Exception)
-                {
-                    listenerContext.Response.Abort();
-                }
+                Fennedor.Common.Util.FennedorHttpUtil.CloseWithServerError(listenerContext.Response);
             }
         }
     }

@@ -246,15 +246,7 @@ namespace Fennedor.Common.Server
                     if (httpListenerContext != null)
                     {
                         FennedorLogger.LogException(e);
-                        try
-                        {
-                            httpListenerContext.Response.StatusCode = 500;
-                            httpListenerContext.Response.Close();
-                        }
-                        catch (Exception)
-                        {
-                            httpListenerContext.Response.Abort();
-                        }
+                        FennedorHttpUtil.CloseWithServerError(httpListenerContext.Response);
                     }
                 }          
 

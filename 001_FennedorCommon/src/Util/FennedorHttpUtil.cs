@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
@@ -53,6 +54,22 @@ namespace Fennedor.Common.Util
 			object image = imageMap.GetValue("Image");
 			response.ContentType = imageMap.GetStringValueOrDefault("ImageMimeType", "application/octet-stream");
 			WriteBytes(response, image as byte[] ?? Encoding.UTF8.GetBytes(image == null ? "" : image.ToString()));
+		}
+
+		/// <summary>
+		/// Answers 500 and closes the response; a reply that has already begun can only be cut off.
+		/// </summary>
+		public static void CloseWithServerError(HttpListenerResponse response)
+		{
+			try
+			{
+				response.StatusCode = 500;
+				response.Close();
+			}
+			catch (Exception)
+			{
+				response.Abort();
+			}
 		}
 
 		private static FennedorMap GetPostFennedorMap(HttpListenerRequest request, FennedorMap map)
