@@ -96,11 +96,11 @@ namespace Fennedor.Common.Server
                     catch (Exception e)
                     {
                         Fennedor.Common.Logger.FennedorLogger.LogError("FennedorHttpServer.ListenerRunnable, exception " + e.ToString());
-                        httpListenerContext.Response.StatusCode = 500;
+                        FennedorHttpUtil.CloseWithServerError(httpListenerContext.Response);
                     }
                 }
                 finally {
-                    // Set here, as setting the status above throws once the reply has begun.
+                    // Set here, so a failure while answering still leaves the runnable stopped.
                     runnableStatus = RunnableStatus.STOPPED;
                     httpListenerContext.Response.Close();
                 }
@@ -145,7 +145,7 @@ namespace Fennedor.Common.Server
                 catch (HttpListenerException e)
                 {
                     // Error 5 is access denied. The code registers each port through netsh,
-                    // rebuilds the listener with Init and tries once more; a second failure
+                    // closes the listener, rebuilds it with Init and tries once more; a second failure
                     // propagates.
                     if (e.ErrorCode == 5)
                     {
@@ -164,6 +164,7 @@ namespace Fennedor.Common.Server
                             NetUtil.DoNetshAddPort(port);
                         }
 
+                        this.listener.Close();
                         this.Init();
                         this.listener.Start();
 
