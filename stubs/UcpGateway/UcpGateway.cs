@@ -1,4 +1,4 @@
-// Stand-in for the pager/SMS centre that 002_Fennedor's UCP client talks to (UCP over TCP).
+// Stand-in for the pager/SMS centre that Fennedor's UCP client talks to (UCP over TCP).
 // It listens on 127.0.0.1:PORT, checks each STX ... ETX frame (length field, checksum as the low
 // byte of the byte sum in two upper-case hex digits, operation) and answers a result frame: ACK
 // for a well-formed call input (01) or status poll (31), NACK with the error code otherwise
