@@ -127,7 +127,7 @@ namespace Selmelor.Contents
 
       public override Factoryable Clone()
       {
-         return (Factoryable)new Root();
+         return new Root();
       }
    }
 
@@ -145,7 +145,7 @@ namespace Selmelor.Contents
       }
       public override Factoryable Clone()
       {
-         return (Factoryable)new Group();
+         return new Group();
       }
    }
 
@@ -199,7 +199,7 @@ namespace Selmelor.Contents
       }
       public override Factoryable Clone()
       {
-         return (Factoryable)new ExpressionNode(expression);
+         return new ExpressionNode(expression);
       }
    }
 
@@ -249,7 +249,7 @@ namespace Selmelor.Contents
       }
       public override Factoryable Clone()
       {
-         return (Factoryable)new OperatorNot();
+         return new OperatorNot();
       }
    }
 
@@ -274,8 +274,7 @@ namespace Selmelor.Contents
          {
             if (ChildNodes.Count == 1)
             {
-               Node firstNode = ChildNodes[0];
-               object firstValue = firstNode.Value;
+               object firstValue = ChildNodes[0].Value;
  
                if (firstValue == null)
                {
@@ -292,21 +291,14 @@ namespace Selmelor.Contents
             }
             else if (ChildNodes.Count == 2)
             {
-               Node firstNode = ChildNodes[0];
-               Node secondNode = ChildNodes[1];
-
-               object firstValue = firstNode.Value;
-               object secondValue = secondNode.Value;
-               bool isEqual = StringUtil.Equals(firstValue, secondValue);
-
-               return isEqual;
+               return StringUtil.Equals(ChildNodes[0].Value, ChildNodes[1].Value);
             }
          }
          return false;
       }
       public override Factoryable Clone()
       {
-         return (Factoryable)new OperatorEquals();
+         return new OperatorEquals();
       }
    }
 
@@ -339,7 +331,7 @@ namespace Selmelor.Contents
       }
       public override Factoryable Clone()
       {
-         return (Factoryable)new OperatorExists();
+         return new OperatorExists();
       }
    }
 
@@ -351,12 +343,12 @@ namespace Selmelor.Contents
    {
       private NodeFactory() : base()
       {
-         Node theEq = new OperatorEquals();
-         this.Add(theEq.Key, theEq);
-         theEq = new OperatorNot();
-         this.Add(theEq.Key, theEq);
-         theEq = new OperatorExists();
-         this.Add(theEq.Key, theEq);
+         Node operatorNode = new OperatorEquals();
+         this.Add(operatorNode.Key, operatorNode);
+         operatorNode = new OperatorNot();
+         this.Add(operatorNode.Key, operatorNode);
+         operatorNode = new OperatorExists();
+         this.Add(operatorNode.Key, operatorNode);
       }
 
       /// <summary>

@@ -381,7 +381,7 @@ namespace Selmelor.Context
                 // With no stored or configured value, SSL is derived from the selected gateway's
                 // port: 443 gives "true". Unlike host and port, this derived value is not
                 // persisted, so it follows later port changes.
-                if (GetSelectedIntPort() == int.Parse("443"))
+                if (GetSelectedIntPort() == 443)
                 {
                     return "true";
                 }
@@ -410,7 +410,7 @@ namespace Selmelor.Context
                 FennedorLogger.LogException(e);
                 SelectedGatewayPort = "1234";
             }
-            return Int32.Parse("1234");
+            return 1234;
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace Selmelor.Context
             catch(Exception e)
             {
                 FennedorLogger.LogException(e);
-                if (GetSelectedIntPort() == Int32.Parse("443"))
+                if (GetSelectedIntPort() == 443)
                 {
                     return true;
                 }
@@ -500,8 +500,7 @@ namespace Selmelor.Context
                 }
                 else
                 {
-                    string enrGatewayPassword = Crypt.Encrypt(value);
-                    this.persistence.SetValue(SettingsKeyEnum.GatewayPassword.ToString(), enrGatewayPassword);
+                    this.persistence.SetValue(SettingsKeyEnum.GatewayPassword.ToString(), Crypt.Encrypt(value));
                 }
             }
         }
@@ -607,7 +606,7 @@ namespace Selmelor.Context
                     GatewayUseSsl2 = theGatewayUseSsl2;
                     return theGatewayUseSsl2;
                 }
-                if (GetSelectedIntPort() == Int32.Parse("443"))
+                if (GetSelectedIntPort() == 443)
                 {
                     return "true";
                 }
@@ -653,7 +652,7 @@ namespace Selmelor.Context
                     string resultPassword = Crypt.Decrypt(theGatewayPassword2);
                     if (resultPassword == null)
                     {
-                        return resultPassword = theGatewayPassword2;
+                        return theGatewayPassword2;
                     }
                     return resultPassword;
                 }
@@ -674,8 +673,7 @@ namespace Selmelor.Context
                 }
                 else
                 {
-                    string enrGatewayPassword = Crypt.Encrypt(value);
-                    this.persistence.SetValue(SettingsKeyEnum.GatewayPassword2.ToString(), enrGatewayPassword);
+                    this.persistence.SetValue(SettingsKeyEnum.GatewayPassword2.ToString(), Crypt.Encrypt(value));
                 }
             }
         }
@@ -739,30 +737,30 @@ namespace Selmelor.Context
             get
             {
                 List<FennedorMap> retList = new List<FennedorMap>();
-                foreach (string theContactKey in this.persistence.GetValues().GetKeyList())
+                foreach (string theMessageKey in this.persistence.GetValues().GetKeyList())
                 {
                     try
                     {
-                        if (theContactKey.StartsWith("StandardMessage_"))
+                        if (theMessageKey.StartsWith("StandardMessage_"))
                         {
-                            string[] sKey = theContactKey.Split(new char[] { '_' });
+                            string[] sKey = theMessageKey.Split(new char[] { '_' });
                             if (sKey.Length != 2)
                             {
                                 continue;
                             }
-                            string theText = persistence.GetValueTrimmed(theContactKey);
+                            string theText = persistence.GetValueTrimmed(theMessageKey);
                             if (StringUtil.IsEmptyOrNull(theText))
                             {
                                 // Removal happens before the number is parsed, so an empty entry
                                 // is dropped whatever its suffix.
-                                persistence.Remove(theContactKey);
+                                persistence.Remove(theMessageKey);
                                 continue;
                             }
                             int theId = Int32.Parse(sKey[1]);
-                            FennedorMap theContactMap = new FennedorMap();
-                            theContactMap.SetValue("Nr", theId);
-                            theContactMap.SetValue("Text", theText);
-                            retList.Add(theContactMap);
+                            FennedorMap theMessageMap = new FennedorMap();
+                            theMessageMap.SetValue("Nr", theId);
+                            theMessageMap.SetValue("Text", theText);
+                            retList.Add(theMessageMap);
                         }
                     }
                     catch (Exception e)
@@ -774,9 +772,7 @@ namespace Selmelor.Context
                 // sort on number
                 retList.Sort(delegate (FennedorMap left, FennedorMap right)
                 {
-                    int rhs_int = left.GetIntValueOrDefault("Nr", 0);
-                    int lhs_int = right.GetIntValueOrDefault("Nr", 0);
-                    return rhs_int - lhs_int;
+                    return left.GetIntValueOrDefault("Nr", 0) - right.GetIntValueOrDefault("Nr", 0);
                 });
 
                 // Renumbering changes only the returned maps; persisted keys keep their original
@@ -876,8 +872,7 @@ namespace Selmelor.Context
                 // SavePassword is checked at write time, so set SavePassword before Password.
                 if (StringUtil.EqualsIgnoreCase(SavePassword, "true"))
                 {
-                    string enrPassword = Crypt.Encrypt(value);
-                    this.persistence.SetValue(SettingsKeyEnum.Password.ToString(), enrPassword);
+                    this.persistence.SetValue(SettingsKeyEnum.Password.ToString(), Crypt.Encrypt(value));
                 }
                 else
                 {
