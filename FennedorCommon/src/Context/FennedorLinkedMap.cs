@@ -110,7 +110,6 @@ namespace Fennedor.Common.Context
                 pre1 += " ";
             }
             string result = "";
-            int len = 0;
             foreach (object key in linkedKeys)
             {
                 result += pre1;
@@ -138,7 +137,6 @@ namespace Fennedor.Common.Context
                     result += ((key == null) ? null : key.ToString()) + "=" + ((val == null) ? null : val.ToString());
                     result += "\n";
                 }
-                len++;
             }
             return result;
         }

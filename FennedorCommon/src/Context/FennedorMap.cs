@@ -91,10 +91,10 @@ namespace Fennedor.Common.Context
 
         // Use case is, when we compare lists of maps, 
         // and like to find out which maps actually has changed
-        public virtual void SplitIntoSameAndDifferentKeys(FennedorMap FennedorMap, FennedorMap sameKeys, FennedorMap differentKeys)
+        public virtual void SplitIntoSameAndDifferentKeys(FennedorMap fennedorMap, FennedorMap sameKeys, FennedorMap differentKeys)
         {
             // Any null argument leaves both output maps untouched instead of throwing.
-            if (FennedorMap == null || sameKeys == null || differentKeys == null)
+            if (fennedorMap == null || sameKeys == null || differentKeys == null)
             {
                 return;
             }
@@ -105,8 +105,7 @@ namespace Fennedor.Common.Context
             foreach (KeyValuePair<string, object> me in this.map)
             {
                 string k = me.Key;
-                bool found = FennedorMap.HasKey(k);
-                if (found)
+                if (fennedorMap.HasKey(k))
                 {
                     sameKeys.SetValue(k, k);
                     continue;
@@ -114,11 +113,10 @@ namespace Fennedor.Common.Context
                 differentKeys.SetValue(k, k);
             }
 
-            foreach (KeyValuePair<string, object> me in FennedorMap.map)
+            foreach (KeyValuePair<string, object> me in fennedorMap.map)
             {
                 string k = me.Key;
-                bool found = this.HasKey(k);
-                if (found)
+                if (this.HasKey(k))
                 {
                     sameKeys.SetValue(k, k);
                     continue;
@@ -130,76 +128,76 @@ namespace Fennedor.Common.Context
         
         // must have same size and same values for ALL keys 
         // and also must have same keys for each FennedorMap (keys are subset of each FennedorMap)
-        public virtual bool EqualsMapBean(FennedorMap FennedorMap)
+        public virtual bool EqualsMapBean(FennedorMap fennedorMap)
         {
             // The count check comes first and then both directions are checked, so extra keys on
             // either side are caught even though each one-sided check only walks its own keys.
-            if (Count != FennedorMap.Count)
+            if (Count != fennedorMap.Count)
             {
                 return false;
             }
 
-            if (!LeftEqualsMapBean(FennedorMap))
+            if (!LeftEqualsMapBean(fennedorMap))
             {
                 return false;
             }
 
-            return RightEqualsMapBean(FennedorMap);
+            return RightEqualsMapBean(fennedorMap);
         }
 
-        public virtual bool EqualsMapBeanIgnoringFields(FennedorMap FennedorMap, params object[] ignoreFields)
+        public virtual bool EqualsMapBeanIgnoringFields(FennedorMap fennedorMap, params object[] ignoreFields)
         {
             // Ignored fields still count toward Count here, so two maps that differ only by the
             // presence of an ignored key are reported unequal.
-            if (Count != FennedorMap.Count)
+            if (Count != fennedorMap.Count)
             {
                 return false;
             }
 
-            if (!LeftEqualsMapBeanIgnoringFields(FennedorMap, ignoreFields))
+            if (!LeftEqualsMapBeanIgnoringFields(fennedorMap, ignoreFields))
             {
                 return false;
             }
 
-            return RightEqualsMapBeanIgnoringFields(FennedorMap, ignoreFields);
+            return RightEqualsMapBeanIgnoringFields(fennedorMap, ignoreFields);
         }
 
         // keys from the left side subset of the keys at the right side
         // with helper function to prevent NullPointerExceptions and to 
         // provide the same keys (subset keys)
-        public virtual bool LeftEqualsMapBean(FennedorMap FennedorMap)
+        public virtual bool LeftEqualsMapBean(FennedorMap fennedorMap)
         {
             // EMPTY_ARRAY is shared and never written, so every call can use the same instance.
-            return LeftEqualsMapBeanIgnoringFields(FennedorMap, EMPTY_ARRAY);
+            return LeftEqualsMapBeanIgnoringFields(fennedorMap, EMPTY_ARRAY);
         }
 
         // keys from the left side subset of the keys at the right side
         // with helper function to prevent NullPointerException and to 
         // provide the same keys (subset keys)
-        public virtual bool LeftEqualsMapBeanIgnoringFields(FennedorMap FennedorMap, params object[] ignoreFields)
+        public virtual bool LeftEqualsMapBeanIgnoringFields(FennedorMap fennedorMap, params object[] ignoreFields)
         {
             // Checks that every key of this map, except those in ignoreFields, has an equal value
             // in the other map. Keys present only on the other side are not examined. A key
             // missing on the other side reads as null, so it matches when this side's value is
             // also null.
-            if (this == FennedorMap)
+            if (this == fennedorMap)
             {
                 return true;
             }
-            if (FennedorMap == null)
+            if (fennedorMap == null)
             {
                 return false;
             }
             if (map == null)
             {
-                if (FennedorMap.map != null)
+                if (fennedorMap.map != null)
                 {
                     return false;
                 }
             }
             else
             {
-                if (FennedorMap.map == null)
+                if (fennedorMap.map == null)
                 {
                     return false;
                 }
@@ -209,7 +207,7 @@ namespace Fennedor.Common.Context
                 {
                     return true;
                 }
-                if ((FennedorMap.IsEmpty()))
+                if ((fennedorMap.IsEmpty()))
                 {
                     return false;
                 }
@@ -222,7 +220,7 @@ namespace Fennedor.Common.Context
                     if (Array.IndexOf(ignoreFields, k) < 0)
                     {
                         object v1 = me.Value; 
-                        object v2 = FennedorMap.GetValue(k.ToString());
+                        object v2 = fennedorMap.GetValue(k.ToString());
                         // same value => true
                         if (v1 == null && v2 == null)
                         {
@@ -246,41 +244,41 @@ namespace Fennedor.Common.Context
         // keys from the right side subset of the keys at the left side
         // with helper function to prevent NullPointerExceptions and to 
         // provide the same keys (subset keys)
-        public virtual bool RightEqualsMapBean(FennedorMap FennedorMap)
+        public virtual bool RightEqualsMapBean(FennedorMap fennedorMap)
         {
-            return RightEqualsMapBeanIgnoringFields(FennedorMap, EMPTY_ARRAY);
+            return RightEqualsMapBeanIgnoringFields(fennedorMap, EMPTY_ARRAY);
         }
 
         // keys from the right side subset of the keys at the left side
         // with helper function to prevent NullPointerException and to 
         // provide the same keys (subset keys)
-        public virtual bool RightEqualsMapBeanIgnoringFields(FennedorMap FennedorMap, params object[] ignoreFields)
+        public virtual bool RightEqualsMapBeanIgnoringFields(FennedorMap fennedorMap, params object[] ignoreFields)
         {
             // Mirror of the left-side check: walks the other map's keys and looks each one up in
             // this map.
-            if (this == FennedorMap)
+            if (this == fennedorMap)
             {
                 return true;
             }
-            if (FennedorMap == null)
+            if (fennedorMap == null)
             {
                 return false;
             }
             if (map == null)
             {
-                if (FennedorMap.map != null)
+                if (fennedorMap.map != null)
                 {
                     return false;
                 }
             }
             else
             {
-                if (FennedorMap.map == null)
+                if (fennedorMap.map == null)
                 {
                     return false;
                 }
                 // An empty right side is trivially a subset of this map.
-                if ((FennedorMap.IsEmpty()))
+                if ((fennedorMap.IsEmpty()))
                 {
                     return true;
                 }
@@ -289,7 +287,7 @@ namespace Fennedor.Common.Context
                     return false;
                 }
                 bool lenResult = true;
-                foreach (KeyValuePair<string, object> me in FennedorMap.map)
+                foreach (KeyValuePair<string, object> me in fennedorMap.map)
                 {
                     object k = me.Key;
                     if (Array.IndexOf(ignoreFields, k) < 0)
@@ -320,67 +318,67 @@ namespace Fennedor.Common.Context
         
         // must have same size and same values for ALL keys 
         // and also must have same keys for each FennedorMap (keys are subset of each FennedorMap)
-        public virtual bool EqualsStringMapBean(FennedorMap FennedorMap)
+        public virtual bool EqualsStringMapBean(FennedorMap fennedorMap)
         {
-            if (Count != FennedorMap.Count)
+            if (Count != fennedorMap.Count)
             {
                 return false;
             }
 
-            if (!LeftEqualsStringMapBean(FennedorMap))
+            if (!LeftEqualsStringMapBean(fennedorMap))
             {
                 return false;
             }
 
-            return RightEqualsStringMapBean(FennedorMap);
+            return RightEqualsStringMapBean(fennedorMap);
         }
 
         /// <summary>
         /// Unlike EqualsStringMapBean there is no Count check, so with ignored fields the result
         /// depends only on the non-ignored keys of both sides.
         /// </summary>
-        public virtual bool EqualsStringMapBeanIgnoringFields(FennedorMap FennedorMap, params object[] ignoreFields)
+        public virtual bool EqualsStringMapBeanIgnoringFields(FennedorMap fennedorMap, params object[] ignoreFields)
         { 
-            if (!LeftEqualsStringMapBeanIgnoringFields(FennedorMap, ignoreFields))
+            if (!LeftEqualsStringMapBeanIgnoringFields(fennedorMap, ignoreFields))
             {
                 return false;
             }
-            return RightEqualsStringMapBeanIgnoringFields(FennedorMap, ignoreFields);
+            return RightEqualsStringMapBeanIgnoringFields(fennedorMap, ignoreFields);
         }
 
         // keys from the left side subset of the keys at the right side
         // with helper function to prevent NullPointerExceptions and to 
         // provide the same keys (subset keys)
-        public virtual bool LeftEqualsStringMapBean(FennedorMap FennedorMap)
+        public virtual bool LeftEqualsStringMapBean(FennedorMap fennedorMap)
         {
-            return LeftEqualsStringMapBeanIgnoringFields(FennedorMap, EMPTY_ARRAY);
+            return LeftEqualsStringMapBeanIgnoringFields(fennedorMap, EMPTY_ARRAY);
         }
 
         // keys from the left side subset of the keys at the right side
         // with helper function to prevent NullPointerExceptions and to 
         // provide the same keys (subset keys)
-        public virtual bool LeftEqualsStringMapBeanIgnoringFields(FennedorMap FennedorMap, params object[] ignoreFields)
+        public virtual bool LeftEqualsStringMapBeanIgnoringFields(FennedorMap fennedorMap, params object[] ignoreFields)
         {
             // Same subset check as LeftEqualsMapBeanIgnoringFields, but values that differ by type
             // are compared again by their ToString text.
-            if (this == FennedorMap)
+            if (this == fennedorMap)
             {
                 return true;
             }
-            if (FennedorMap == null)
+            if (fennedorMap == null)
             {
                 return false;
             }
             if (map == null)
             {
-                if (FennedorMap.map != null)
+                if (fennedorMap.map != null)
                 {
                     return false;
                 }
             }
             else
             {
-                if (FennedorMap.map == null)
+                if (fennedorMap.map == null)
                 {
                     return false;
                 }
@@ -388,7 +386,7 @@ namespace Fennedor.Common.Context
                 {
                     return true;
                 }
-                if ((FennedorMap.IsEmpty()))
+                if ((fennedorMap.IsEmpty()))
                 {
                     return false;
                 }
@@ -399,7 +397,7 @@ namespace Fennedor.Common.Context
                     if (Array.IndexOf(ignoreFields, k) < 0)
                     {
                         object v1 = me.Value;
-                        object v2 = FennedorMap.GetValue(k.ToString());
+                        object v2 = fennedorMap.GetValue(k.ToString());
                         // same value => true
                         if (v1 == null && v2 == null)
                         {
@@ -441,40 +439,40 @@ namespace Fennedor.Common.Context
         // keys from the right side subset of the keys at the left side
         // with helper function to prevent NullPointerExceptions and to 
         // provide the same keys (subset keys)
-        public virtual bool RightEqualsStringMapBean(FennedorMap FennedorMap)
+        public virtual bool RightEqualsStringMapBean(FennedorMap fennedorMap)
         {
-            return RightEqualsStringMapBeanIgnoringFields(FennedorMap, EMPTY_ARRAY);
+            return RightEqualsStringMapBeanIgnoringFields(fennedorMap, EMPTY_ARRAY);
         }
 
         // keys from the right side subset of the keys at the left side
         // with helper function to prevent NullPointerExceptions and to 
         // provide the same keys (subset keys)
-        public virtual bool RightEqualsStringMapBeanIgnoringFields(FennedorMap FennedorMap, params object[] ignoreFields)
+        public virtual bool RightEqualsStringMapBeanIgnoringFields(FennedorMap fennedorMap, params object[] ignoreFields)
         {
             // Mirror of LeftEqualsStringMapBeanIgnoringFields with the other map's keys driving
             // the loop.
-            if (this == FennedorMap)
+            if (this == fennedorMap)
             {
                 return true;
             }
-            if (FennedorMap == null)
+            if (fennedorMap == null)
             {
                 return false;
             }
             if (map == null)
             {
-                if (FennedorMap.map != null)
+                if (fennedorMap.map != null)
                 {
                     return false;
                 }
             }
             else
             {
-                if (FennedorMap.map == null)
+                if (fennedorMap.map == null)
                 {
                     return false;
                 }
-                if ((FennedorMap.IsEmpty()))
+                if ((fennedorMap.IsEmpty()))
                 {
                     return true;
                 }
@@ -483,7 +481,7 @@ namespace Fennedor.Common.Context
                     return false;
                 }
                 bool lenResult = true;
-                foreach (KeyValuePair<string, object> me in FennedorMap.map)
+                foreach (KeyValuePair<string, object> me in fennedorMap.map)
                 {
                     object k = me.Key;
                     if (Array.IndexOf(ignoreFields, k) < 0)
@@ -723,13 +721,13 @@ namespace Fennedor.Common.Context
         /// </summary>
         public virtual FennedorMap GetOrCreateFennedorMap(string key)
         {
-            FennedorMap FennedorMap = this.GetFennedorMap(key);
-            if (FennedorMap == null)
+            FennedorMap fennedorMap = this.GetFennedorMap(key);
+            if (fennedorMap == null)
             {
-                FennedorMap = new FennedorMap();
-                SetValue(key, FennedorMap);
+                fennedorMap = new FennedorMap();
+                SetValue(key, fennedorMap);
             }
-            return FennedorMap;
+            return fennedorMap;
         }
 
         public virtual void SetValue(string key, Object value)
@@ -849,13 +847,13 @@ namespace Fennedor.Common.Context
         /// <summary>
         /// Add all values from the given map to this Map
         /// </summary>
-        public virtual void Add(FennedorMap FennedorMap)
+        public virtual void Add(FennedorMap fennedorMap)
         {
             // The key array is a snapshot; a key removed from the source map after the snapshot
             // makes the indexer throw KeyNotFoundException.
-            foreach (string key in FennedorMap.GetKeyArray())
+            foreach (string key in fennedorMap.GetKeyArray())
             {
-                map[key] = FennedorMap.map[key];
+                map[key] = fennedorMap.map[key];
             }
         }
 
@@ -901,16 +899,16 @@ namespace Fennedor.Common.Context
                 }
                 else if (v is IList)
                 {
-                    IList v2 = (IList)v;
+                    IList list = (IList)v;
                     // Starts from an empty list of the same kind so that the item-by-item loop
                     // below produces the only copy of each element.
-                    IList v3 = CollectionUtil.CloneEmpty(v2);
-                    foreach (var item in v2)
+                    IList clonedList = CollectionUtil.CloneEmpty(list);
+                    foreach (var item in list)
                     {
                         object _item = CloneObj(item);
-                        v3.Add(_item);
+                        clonedList.Add(_item);
                     }
-                    result.SetValue(k, v3);
+                    result.SetValue(k, clonedList);
                 }
                 else if (v is ICloneable)
                 {
@@ -938,7 +936,6 @@ namespace Fennedor.Common.Context
         {
             foreach (var kv in map)
             {
-                string name = kv.Key;
                 object value = kv.Value;
                 if (value == null)
                 {
@@ -972,16 +969,16 @@ namespace Fennedor.Common.Context
             }
             if (obj is IList)
             {
-                IList v2 = (IList)obj;
+                IList list = (IList)obj;
                 // As in DeepClone, starts from an empty list of the same kind so that each cloned
                 // item is added once.
-                IList v3 = CollectionUtil.CloneEmpty(v2);
-                foreach (var item in v2)
+                IList clonedList = CollectionUtil.CloneEmpty(list);
+                foreach (var item in list)
                 {
                     object _item = CloneObj(item);
-                    v3.Add(_item);
+                    clonedList.Add(_item);
                 }
-                return v3;
+                return clonedList;
             }
             if (obj is ICloneable)
             {
@@ -1069,7 +1066,6 @@ namespace Fennedor.Common.Context
                 pre1 += " ";
             }
             string result = ""; 
-            int len = 0;
             foreach (var pair in map)
             { 
                 // The prefix is written here once for each entry.
@@ -1082,7 +1078,6 @@ namespace Fennedor.Common.Context
                 }
                 else
                 {
-                    Type c = val.GetType();
                     if (val is FennedorMap)
                     {
                         FennedorMap _val = (FennedorMap)val;
@@ -1111,7 +1106,6 @@ namespace Fennedor.Common.Context
                             result += ";";
                         }
                         result += "\n";
-                        len++;
                     }
                     else if (val is List<string>)
                     {
@@ -1123,7 +1117,6 @@ namespace Fennedor.Common.Context
                             result += ";";
                         }
                         result += "\n";
-                        len++;
                     }
                     else if (val is List<FennedorMap>)
                     {
@@ -1137,13 +1130,11 @@ namespace Fennedor.Common.Context
                             result += ";";
                         }
                         result += "\n";
-                        len++;
                     }
                     else
                     {
                         result += key + "=" + ((val == null) ? null : val.ToString());
                         result += "\n";
-                        len++;
                     }
                 }
             }

@@ -14,11 +14,11 @@ namespace Fennedor.Common.Context
         private string key;
         private object value;
 
-        public FennedorMapPathItem(FennedorMapPathType FennedorMapPathType, string key)
-            : this(FennedorMapPathType, key, null) { }
-        public FennedorMapPathItem(FennedorMapPathType FennedorMapPathType, string key, object value)
+        public FennedorMapPathItem(FennedorMapPathType fennedorMapPathType, string key)
+            : this(fennedorMapPathType, key, null) { }
+        public FennedorMapPathItem(FennedorMapPathType fennedorMapPathType, string key, object value)
         {
-            fennedorMapPathType = FennedorMapPathType;
+            this.fennedorMapPathType = fennedorMapPathType;
             if (key != null)
             {
                 this.key = key.Trim();
@@ -228,12 +228,12 @@ namespace Fennedor.Common.Context
                                 MethodInfo method = currentValue.GetType().GetMethod(item.Key);
                                 if (method != null)
                                 {
-                                    object ret2 = method.Invoke(currentValue, null);
-                                    if (ret2 == null)
+                                    object methodResult = method.Invoke(currentValue, null);
+                                    if (methodResult == null)
                                     {
                                         return null;
                                     }
-                                    currentValue = ret2;
+                                    currentValue = methodResult;
                                     continue;
                                 }
                                 PropertyInfo property = currentValue.GetType().GetProperty(item.Key);

@@ -14,21 +14,21 @@ namespace Fennedor.Common.Context
        /// parsed FennedorMap. Strings that fail to parse are kept as they were. Only the top level is
        /// scanned; nested maps are not visited.
        /// </summary>
-       public static void ParseJSON(FennedorMap FennedorMap)
+       public static void ParseJSON(FennedorMap fennedorMap)
        {
-          String[] keys = FennedorMap.GetKeyArray();
+          String[] keys = fennedorMap.GetKeyArray();
           foreach (string key in keys)
           {
-              object val = FennedorMap.GetValue(key);
+              object val = fennedorMap.GetValue(key);
               if (val is string)
               {
                  string s = (string) val;
                  if (s.StartsWith("{") && s.EndsWith("}"))
                  {
-                     FennedorMap FennedorMap2 = ParseJSON(s);
-                     if (FennedorMap2 != null)
+                     FennedorMap parsedMap = ParseJSON(s);
+                     if (parsedMap != null)
                      {
-                         FennedorMap.SetValue(key, FennedorMap2);
+                         fennedorMap.SetValue(key, parsedMap);
                      }
                  }
               }
