@@ -171,14 +171,14 @@ namespace Fennedor.Common.Context
                 context.fennedorArgsList.Add(arg.ToString());
                 if (arg.Length > 0 && arg[0] == '-' && i < args.Length - 1)
                 {
-                    StringBuilder arg2 = new StringBuilder(args[i + 1]);
-                    if (arg2.Length > 0)
+                    StringBuilder nextArg = new StringBuilder(args[i + 1]);
+                    if (nextArg.Length > 0)
                     {
-                        if (arg2[0] == '–') // e-dash
+                        if (nextArg[0] == '–') // e-dash
                         {
-                            arg2[0] = '-';
+                            nextArg[0] = '-';
                         }
-                        if (arg2[0] == '-')
+                        if (nextArg[0] == '-')
                         {
                             context.fennedorArgsMap.Add(arg.ToString(), "NO_KEY_ARG");
                             context.fennedorNoKeyArgsMap.SetValue(arg.ToString(), arg.ToString());
@@ -489,7 +489,7 @@ namespace Fennedor.Common.Context
                 context.verboseMode = true;
             }
 
-            FennedorMap fennedorLogMap = fennedorConfig["Log"];
+            FennedorMap fennedorLogMap = fennedorConfig[FennedorIniConstants.Fennedor_INIFILE_SECTION_LOG];
             if (fennedorLogMap != null)
             {
                 String logPath = (String)fennedorLogMap.GetValue("LogPath");
@@ -530,14 +530,14 @@ namespace Fennedor.Common.Context
 
                 string logRetentionDays = (string)fennedorLogMap.GetValue("LogRetentionDays");
                 ((FennedorLogHandler)(context.logHandler)).SetFennedorLogRetentionDays(logRetentionDays);
-                string logDateTime = fennedorLogMap.GetStringValueOrDefault("LogDateTime", "UTC");
+                string logDateTime = fennedorLogMap.GetStringValueOrDefault("LogDateTime", FennedorIniConstants.Fennedor_DEFAULT_LOG_DATETIME);
                 ((FennedorLogHandler)(context.logHandler)).LogDateTime = logDateTime;
 
                 // MEMORY log fetch url path
                 if ("true".Equals((String)fennedorLogMap.GetValue("MemoryLog")))
                 {
                     string memoryLogType = id + "_MemoryLog";
-                    ((FennedorLogHandler)(context.logHandler)).EnableMemoryLog(memoryLogType); ;
+                    ((FennedorLogHandler)(context.logHandler)).EnableMemoryLog(memoryLogType);
                     ((FennedorLogHandler)(context.logHandler)).SetMemoryLogFile(realLogPath, logFileSize * 1024);
                 }
 

@@ -22,8 +22,8 @@ namespace Fennedor.Common.Context
         public static readonly String Fennedor_DEFAULT_LOG_DATETIME = "UTC";
 
 
-        public static readonly String SQL_SERVERCONNECTION_STRING = "Data Source=%s,1433; Network Library=DBMSSOCN; Initial Catalog=%s; Provider=SQLOLEDB.1; Persist Security Info=False; Use Procedure for Prepare=1; Auto TranslFennedor=True; Packet Size=4096; Use Encryption for Data=False; Tag with column collation when possible=False";
-        public static readonly String SQL_SERVERCONNECTION_STRING_IS = "IntegrStdd Security=SSPI";
+        public static readonly String SQL_SERVERCONNECTION_STRING = "Data Source=%s,1433; Network Library=DBMSSOCN; Initial Catalog=%s; Provider=SQLOLEDB.1; Persist Security Info=False; Use Procedure for Prepare=1; Auto Translate=True; Packet Size=4096; Use Encryption for Data=False; Tag with column collation when possible=False";
+        public static readonly String SQL_SERVERCONNECTION_STRING_IS = "Integrated Security=SSPI";
         public static readonly String SQL_SERVERCONNECTION_STRING_SQLLOGIN = "User ID=%s; Password=%s";
 
         public static readonly LogLevel COMMON_LOG_LEVEL = LogLevel.INFORMATION;

@@ -52,19 +52,19 @@ namespace Fennedor.Common.Context
 						continue;
 					}
 					//Add a new FennedorMap that holds the original parameters and a new one for the task.
-					FennedorMap o = new FennedorMap();
+					FennedorMap taskMap = new FennedorMap();
 					if (scheduledTaskMap != null)
 					{
-						o.Add(scheduledTaskMap);
+						taskMap.Add(scheduledTaskMap);
 					}
-					o.SetValue("Task", task);
+					taskMap.SetValue("Task", task);
 					if (task is ITaskMap)
 					{
 						((ITaskMap)task).TaskMap = scheduledTaskMap;
 					}
 
 					//Add the task to the linked hashmap
-					this.scheduledTaskLinkedMap.Add(scheduledTaskKey, o);
+					this.scheduledTaskLinkedMap.Add(scheduledTaskKey, taskMap);
 				}
 				catch (Exception e)
 				{
@@ -287,10 +287,10 @@ namespace Fennedor.Common.Context
 		/// <returns>the equivalent date time</returns>
 		private DateTime GetStartDateTime(string startDateTimeString)
 		{
-			CultureInfo providor = CultureInfo.InvariantCulture;
+			CultureInfo provider = CultureInfo.InvariantCulture;
 			try
 			{
-				return DateTime.ParseExact(startDateTimeString, "yyyy-MM-d HH:mm", providor);
+				return DateTime.ParseExact(startDateTimeString, "yyyy-MM-d HH:mm", provider);
 			}
 			catch (Exception)
 			{				
@@ -298,7 +298,7 @@ namespace Fennedor.Common.Context
 
 			try 
 			{
-				return DateTime.ParseExact(startDateTimeString, "yyyy-MM-d HH:mm:ss", providor);
+				return DateTime.ParseExact(startDateTimeString, "yyyy-MM-d HH:mm:ss", provider);
 			}
 			catch (Exception e)
 			{

@@ -17,8 +17,7 @@ namespace Fennedor.Common.Context
 			this.version = version;
 			this.code = 0;
 			string[] a = StringUtil.Split(version, ".");
-			int j = a.Length;
-			for (int i = j - 1, factor = 0; i >= 0; i--)
+			for (int i = a.Length - 1, factor = 0; i >= 0; i--)
 			{
 				// Throws on a non-numeric part; a part of 1000 or more spills into the next place,
 				// and four or more parts can overflow int.
