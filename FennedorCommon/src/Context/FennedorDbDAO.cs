@@ -9,10 +9,10 @@ namespace Fennedor.Common.Context
 {
     public class FennedorDbDAO
     {
-        private FennedorDataBase FennedorDatabase;
-        public FennedorDbDAO(FennedorDataBase FennedorDatabase)
+        private FennedorDataBase fennedorDatabase;
+        public FennedorDbDAO(FennedorDataBase fennedorDatabase)
         {
-            this.FennedorDatabase = FennedorDatabase;
+            this.fennedorDatabase = fennedorDatabase;
         }
         public virtual FennedorMap ExecuteSingleSP(String spMethod, FennedorMap request)
         {
@@ -24,8 +24,8 @@ namespace Fennedor.Common.Context
                 pp.Begin("FennedorDbDAO.ExecuteSingleSP.sqlQuery."+sql);
             }
             FennedorLogger.LogDebug(() => "FennedorDbDAO::ExecuteSP, sqlQuery = {0}", () => new String[] { sqlQuery.ToString() });
-            FennedorLogger.LogSQL(FennedorDatabase, sql);
-            FennedorMap map = FennedorDatabase.ExecuteSingle(sql);
+            FennedorLogger.LogSQL(fennedorDatabase, sql);
+            FennedorMap map = fennedorDatabase.ExecuteSingle(sql);
             if (pp != null)
             {
                 pp.End("FennedorDbDAO.ExecuteSingleSP.sqlQuery." + sqlQuery.ToString());
@@ -43,8 +43,8 @@ namespace Fennedor.Common.Context
                 pp.Begin("FennedorDbDAO.ExecuteSP.sqlQuery." + sql);
             }
             FennedorLogger.LogDebug(() => "FennedorDbDAO::ExecuteSP, sqlQuery = {0}", () => new String[] { sqlQuery.ToString() });
-            FennedorLogger.LogSQL(FennedorDatabase, sql);
-            List<FennedorMap> resultList = FennedorDatabase.Execute(sql);
+            FennedorLogger.LogSQL(fennedorDatabase, sql);
+            List<FennedorMap> resultList = fennedorDatabase.Execute(sql);
             if (pp != null)
             {
                 pp.End("FennedorDbDAO.ExecuteSP.sqlQuery." + sql);
@@ -71,26 +71,26 @@ namespace Fennedor.Common.Context
                 spMethod = spMethod.Replace("]", "]]");
             }
             StringBuilder sqlQuery = new StringBuilder("SET DATEFORMAT ymd; DECLARE @returnValue int EXEC @returnValue = [dbo].[" + spMethod + "] ");
-            String[] stdarray = request.GetKeyArray();
-            for (int i = 0; i < stdarray.Length; i++)
+            String[] keyArray = request.GetKeyArray();
+            for (int i = 0; i < keyArray.Length; i++)
             {
                 if (i > 0)
                 {
                     sqlQuery.Append(", ");
                 }
-                object value = request.GetValue(stdarray[i]);
+                object value = request.GetValue(keyArray[i]);
                 if (value is BlobValue)
                 {
-                    sqlQuery.Append("@" + stdarray[i] + "=" + ((BlobValue)value).Value);
+                    sqlQuery.Append("@" + keyArray[i] + "=" + ((BlobValue)value).Value);
                 }
                 else if (value == null)
                 {
-                    sqlQuery.Append("@" + stdarray[i] + "=NULL");
+                    sqlQuery.Append("@" + keyArray[i] + "=NULL");
                 }
                 else
                 {
                     string replacedSQLQuote = ReplaceSQLQuote(value.ToString());
-                    sqlQuery.Append("@" + stdarray[i] + "='" + replacedSQLQuote + "'");
+                    sqlQuery.Append("@" + keyArray[i] + "='" + replacedSQLQuote + "'");
                 }
             }
             sqlQuery.Append(" SELECT @returnValue");

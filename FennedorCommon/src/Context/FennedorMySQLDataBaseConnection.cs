@@ -129,8 +129,7 @@ namespace Fennedor.Common.Context
 		}
 		public override object GetVersion()
 		{
-			string sql = "SELECT VERSION()";
-			return ExecuteScalar(sql);
+			return ExecuteScalar("SELECT VERSION()");
 		}
 		public override FennedorDataBaseSchema GetSchema()
 		{
@@ -393,17 +392,17 @@ namespace Fennedor.Common.Context
 		/// </summary>
 		public override bool VerifyConnection()
 		{
-			MySqlConnection connection = new MySqlConnection(connectionString);
+			MySqlConnection testConnection = new MySqlConnection(connectionString);
 			try
 			{
-				connection.Open();
-                connection.Close();
-                connection.Dispose();
+				testConnection.Open();
+                testConnection.Close();
+                testConnection.Dispose();
 			}
 			catch (Exception)
 			{
-                connection.Close();
-                connection.Dispose();
+                testConnection.Close();
+                testConnection.Dispose();
                 return false;
 			}
 

@@ -166,9 +166,7 @@ namespace Fennedor.Common.Persistence
 
             // The COUNT result is parsed from its string form, so any numeric type returned by the
             // provider is accepted.
-            int rows = int.Parse(fennedorDatabase.ExecuteScalar(query).ToString());
-
-            if (rows > 0)
+            if (int.Parse(fennedorDatabase.ExecuteScalar(query).ToString()) > 0)
             {
                 return true;
             }
