@@ -102,9 +102,7 @@ namespace Fennedor.Common.Archiver
 			string[] patterns = {"*" + this.archiveName + ".zip"};
 
 			// find all archived file older than
-			string[] files = PathUtil.GetFilesRecursiveOlderThanDays(this.archivePath.Path, patterns, _logHandler.FennedorLogRetentionDays);
-
-			return files;
+			return PathUtil.GetFilesRecursiveOlderThanDays(this.archivePath.Path, patterns, _logHandler.FennedorLogRetentionDays);
 		}
 
 		/// <summary>
@@ -149,12 +147,12 @@ namespace Fennedor.Common.Archiver
 					{
 						DateTime lastWriteTime = System.IO.File.GetLastWriteTimeUtc(file);
 						File.Delete(file);
-						FennedorLogger.LogInfo("FennedorArchiverAdapter.ClenupArchive, delete archived log file " + file + " cause last modification time " +
+						FennedorLogger.LogInfo("FennedorArchiverAdapter.CleanupArchive, delete archived log file " + file + " cause last modification time " +
 							lastWriteTime + " is older than " + _logHandler.FennedorLogRetentionDays + " days limit " + archiveExpireDateTime);
 
 						if (_logHandler.CleanupShowConsole)
 						{
-							Console.WriteLine("FennedorArchiverAdapter.ClenupArchive, delete archived log file " + file + " cause last modification time " +
+							Console.WriteLine("FennedorArchiverAdapter.CleanupArchive, delete archived log file " + file + " cause last modification time " +
 							lastWriteTime + " is older than " + _logHandler.FennedorLogRetentionDays + " days limit " + archiveExpireDateTime);
 						}
 
@@ -183,18 +181,18 @@ namespace Fennedor.Common.Archiver
 					try
 					{
 						Directory.Delete(dir);
-						FennedorLogger.LogInfo("FennedorArchiverAdapter.ClenupArchive, delete empty directory " + dir);
+						FennedorLogger.LogInfo("FennedorArchiverAdapter.CleanupArchive, delete empty directory " + dir);
 
 						if (_logHandler.CleanupShowConsole)
 						{
-							Console.WriteLine("FennedorArchiverAdapter.ClenupArchive, delete empty directory " + dir);
+							Console.WriteLine("FennedorArchiverAdapter.CleanupArchive, delete empty directory " + dir);
 						}
 					}
 					catch (Exception e) {
 						FennedorLogger.LogException(e);
 						if (_logHandler.CleanupShowConsole)
 						{
-							Console.WriteLine("FennedorArchiverAdapter.ClenupArchive, cannot delete empty directory " + dir + ", " + e.Message);
+							Console.WriteLine("FennedorArchiverAdapter.CleanupArchive, cannot delete empty directory " + dir + ", " + e.Message);
 						}
 					}
 				}
@@ -206,9 +204,7 @@ namespace Fennedor.Common.Archiver
 		/// </summary>
 		protected String[] GetSourceFiles()
 		{
-            String[] filenames = PathUtil.GetFiles(this.sourcePath.Path, this.sourcePatterns);
-
-			return filenames;
+            return PathUtil.GetFiles(this.sourcePath.Path, this.sourcePatterns);
 		}
 
 		private String[] sourcePatterns = null;

@@ -76,13 +76,13 @@ namespace Fennedor.Common.Archiver
 		/// Returns the number of files zipped; zero means the day had no matching files and ends
 		/// the outer loop.
 		/// </summary>
-		private int ArchiveDay(string[] files, DateTime DateTime)
+		private int ArchiveDay(string[] files, DateTime dateTime)
 		{
 			int filesAvailable = 0;
 
 			foreach (String file in files)
 			{
-				if (FileUtil.BelongsToDate(file, DateTime))
+				if (FileUtil.BelongsToDate(file, dateTime))
 				{
 					filesAvailable++;
 				}
@@ -90,13 +90,13 @@ namespace Fennedor.Common.Archiver
 
 			if (filesAvailable <= 0)
 			{
-				FennedorLogger.LogInfo("daily archiver, no files to archive to time = " + DateTime.ToString());
+				FennedorLogger.LogInfo("daily archiver, no files to archive to time = " + dateTime.ToString());
 				return 0;
 			}
 
-			FennedorLogger.LogInfo("daily archiver, dFennedor = " + DateTime.ToString());
+			FennedorLogger.LogInfo("daily archiver, date = " + dateTime.ToString());
 
-			String zipFilename = GetZipFilename(DateTime);
+			String zipFilename = GetZipFilename(dateTime);
 
 			List<String> filesArchived = new List<string>();
 
@@ -111,7 +111,7 @@ namespace Fennedor.Common.Archiver
 			{
 				foreach (String file in files)
 				{
-					if (FileUtil.BelongsToDate(file, DateTime))
+					if (FileUtil.BelongsToDate(file, dateTime))
 					{
 						zipFileUtil.AddFile(file);
 						filesArchived.Add(file);
@@ -145,8 +145,7 @@ namespace Fennedor.Common.Archiver
 			{
 				foreach (String file in filesArchived)
 				{
-					var deleted = FileUtil.DeleteFile(file);
-					if(deleted) {
+					if(FileUtil.DeleteFile(file)) {
 						FennedorLogger.LogInfo(" archived file deleted = " + file);
 					}
 				}
@@ -155,16 +154,14 @@ namespace Fennedor.Common.Archiver
 			return filesArchived.Count;
 		}
 
-		private String GetZipFilename(DateTime DateTime)
+		private String GetZipFilename(DateTime dateTime)
 		{
             // Zips go under Year/MM/DD, for example 2024/03/07 for March 7, 2024.
-            ConfigPath configPath = new ConfigPath(Path.Combine(this.ArchivePath, DateTime.Year.ToString(),
-                                                  DateTime.Month.ToString().PadLeft(2, '0'),
-                                                  DateTime.Day.ToString().PadLeft(2, '0')));
+            ConfigPath configPath = new ConfigPath(Path.Combine(this.ArchivePath, dateTime.Year.ToString(),
+                                                  dateTime.Month.ToString().PadLeft(2, '0'),
+                                                  dateTime.Day.ToString().PadLeft(2, '0')));
 
-            String filePath = Path.Combine(configPath.Path, DateTimeUtil.GetISODateAsString(DateTime) + "." + this.ArchiveName + ".zip");
-
-			return filePath;
+            return Path.Combine(configPath.Path, DateTimeUtil.GetISODateAsString(dateTime) + "." + this.ArchiveName + ".zip");
 		}
 
 		public override Factoryable Clone()

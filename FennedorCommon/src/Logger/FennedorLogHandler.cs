@@ -99,9 +99,7 @@ namespace Fennedor.Common.Logger
             // with the _Exceptions_ suffix, since those share the prefix.
             string[] filterPattern = {fileLogHandler.Identity + "*.*"};
 
-            string[] filenames = PathUtil.GetFilesOlderThanDays(new ConfigPath(directory).Path, filterPattern, fennedorLogRetentionDays);
-
-            return filenames;
+            return PathUtil.GetFilesOlderThanDays(new ConfigPath(directory).Path, filterPattern, fennedorLogRetentionDays);
 
         }
 

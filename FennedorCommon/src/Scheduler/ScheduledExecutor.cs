@@ -29,12 +29,11 @@ namespace Fennedor.Common.Scheduler {
         /// </summary>
         public Timer Schedule(ITask task, int delay, TimeUnit timeUnit) {
             TimeSpan startTime = new TimeInterval(delay, timeUnit).TimeSpan;
-            TimeSpan delayTimespan = new TimeSpan(0,0,0,0,0);
+            TimeSpan periodTimespan = new TimeSpan(0,0,0,0,0);
             RunnableTimerCallback runnableTimerCallback = new RunnableTimerCallback(task);
             runnableTimerCallback.OnStart += new EventHandler<EventArgs>(this.StartTimerEvent);
             runnableTimerCallback.OnEnd += new EventHandler<EventArgs>(this.EndTimerEvent);
-            Timer timer = new Timer(new TimerCallback(runnableTimerCallback.Callback), null, startTime, delayTimespan);
-            return timer;
+            return new Timer(new TimerCallback(runnableTimerCallback.Callback), null, startTime, periodTimespan);
         }
         /// <summary>
         /// Fixed-rate timers are stored under task.Key.ToString(). Scheduling the same key again
