@@ -40,10 +40,10 @@ namespace Fennedor.Common.Browser
                             {
                                 // Each derived browser needs a public parameterless constructor,
                                 // or Activator throws and the factory constructor fails.
-                                FennedorWebBrowser FennedorWebBrowser = (FennedorWebBrowser)Activator.CreateInstance(extendedType);
+                                FennedorWebBrowser fennedorWebBrowser = (FennedorWebBrowser)Activator.CreateInstance(extendedType);
                                 // Registered under the instance's Key, while duplicates are
                                 // tracked by type name.
-                                this.AddWebBrowser(FennedorWebBrowser.Key, FennedorWebBrowser);
+                                this.AddWebBrowser(fennedorWebBrowser.Key, fennedorWebBrowser);
                                 fennedorWebBrowserMap.SetValue(extendedType.Name, extendedType);
                             }
                         }
@@ -52,9 +52,9 @@ namespace Fennedor.Common.Browser
             }
         }
 
-        public virtual void AddWebBrowser(String key, FennedorWebBrowser FennedorWebBrowser)
+        public virtual void AddWebBrowser(String key, FennedorWebBrowser fennedorWebBrowser)
         {
-            factoryMap.SetValue(key, FennedorWebBrowser);
+            factoryMap.SetValue(key, fennedorWebBrowser);
         }
 
         /// <summary>

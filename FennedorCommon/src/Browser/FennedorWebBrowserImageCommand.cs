@@ -44,10 +44,10 @@ namespace Fennedor.Common.Browser
         /// </summary>
         public void Execute(Object request, Object response)
         {
-            HttpListenerRequest httpHttpListenerRequest = (HttpListenerRequest)request;
-            HttpListenerResponse httpHttpListenerResponse = (HttpListenerResponse)response;
-            FennedorMap targetMap = FennedorHttpUtil.GetQueryFennedorMap(httpHttpListenerRequest);
-            FennedorLogger.LogInfo("FennedorWebBrowserImageCommand.Execute, url = " + httpHttpListenerRequest.RawUrl);
+            HttpListenerRequest httpRequest = (HttpListenerRequest)request;
+            HttpListenerResponse httpResponse = (HttpListenerResponse)response;
+            FennedorMap targetMap = FennedorHttpUtil.GetQueryFennedorMap(httpRequest);
+            FennedorLogger.LogInfo("FennedorWebBrowserImageCommand.Execute, url = " + httpRequest.RawUrl);
             FennedorMap parameterMap = new FennedorMap();
 
             // The current context type may not have a FennedorWebBrowser property. Looking it up
@@ -73,7 +73,7 @@ namespace Fennedor.Common.Browser
                     image.SetValue("ImageMimeType", "image/svg+xml");
                     image.SetValue("Image", iconWriter.ToString());
 
-                    FennedorHttpUtil.FennedorMapHttpImageResponse(httpHttpListenerResponse, image);
+                    FennedorHttpUtil.FennedorMapHttpImageResponse(httpResponse, image);
                 }
             }
         }

@@ -59,7 +59,7 @@ namespace Fennedor.Common.Command
             }
             // Each call returns a fresh clone, so per-request state does not leak between
             // requests.
-            return (ICommand)((ICommand)factoryMap.GetValue(key)).Clone();
+            return ((ICommand)factoryMap.GetValue(key)).Clone();
         }
 
         public virtual bool HasCommand(String key)

@@ -90,8 +90,8 @@ namespace Fennedor.Common.Server {
             path = Path.Combine(ServerContext.DocumentRoot, url);
             FennedorLogger.LogDebug(() => { return "FennedorHttpCommand.Execute, path = " + path; });
 
-            string path1 = path;
-            string fileName1 = url;
+            string filePath = path;
+            string pageName = url;
             
             // The command key comes from rawUrl with ApplicationRoot already cut off, so commands
             // are registered by their path relative to that root.
@@ -170,33 +170,33 @@ namespace Fennedor.Common.Server {
                 }
                 return;
             }
-            else if (IsInsideDocumentRoot(path1) && !File.Exists(path1) && Directory.Exists(path1)) {
+            else if (IsInsideDocumentRoot(filePath) && !File.Exists(filePath) && Directory.Exists(filePath)) {
                 foreach (string dirIndex in ServerContext.DirectoryIndex) {
-                    string path2 = Path.Combine(path, dirIndex);
-                    if (File.Exists(path2)) {
-                        path1 = path2;
-                        fileName1 = dirIndex;
+                    string indexPath = Path.Combine(path, dirIndex);
+                    if (File.Exists(indexPath)) {
+                        filePath = indexPath;
+                        pageName = dirIndex;
                         break;
                     }
                 }
             }
 
             // responde with file from document root
-            if (!IsInsideDocumentRoot(path1) || !File.Exists(path1)) {
+            if (!IsInsideDocumentRoot(filePath) || !File.Exists(filePath)) {
                 // send NotFoundCommand
                 var command = ServerContext.CommandFactory.CreateCommand(FennedorNotFoundCommand.KEY);
                 if (command != null) {
                     command.Execute(httpRequest, httpResponse);
                 }
                 else {
-                    FennedorLogger.LogError("FennedorHttpCommand.Execute, resource not found, path = " + path1);
+                    FennedorLogger.LogError("FennedorHttpCommand.Execute, resource not found, path = " + filePath);
                     httpResponse.StatusCode = 404;
                 }
                 return;
             }
             var listenerContext = serverContext.ListenerContext;
             try {
-                string[] parts = fileName1.Split('?');
+                string[] parts = pageName.Split('?');
                 // .aspx pages go to the ASP.NET host only when one is configured, otherwise the page
                 // is sent as a plain file. If the host throws, the answer is 500.
                 if (this.serverContext.AspNet != null && parts[0].EndsWith(".aspx", true, null)) {
@@ -211,12 +211,12 @@ namespace Fennedor.Common.Server {
             }
             httpResponse.StatusCode = 200;
             httpResponse.Headers["Cache-Control"] = "no-cache";
-            string mimeType = ServerContext.GetMimeType(path1);
+            string mimeType = ServerContext.GetMimeType(filePath);
             httpResponse.Headers[HttpResponseHeader.ContentType] = mimeType;
 
             // The whole file is read into memory before writing, so ContentLength64 can be set
             // ahead of the body.
-            byte[] fileBytes = File.ReadAllBytes(path1);
+            byte[] fileBytes = File.ReadAllBytes(filePath);
             httpResponse.ContentLength64 = fileBytes.Length;
             using (var writer = httpResponse.OutputStream) {
                 writer.Write(fileBytes, 0, fileBytes.Length);
@@ -257,8 +257,7 @@ namespace Fennedor.Common.Server {
             if (path.EndsWith("/")) {
                 return true;
             }
-            string mimeType = ServerContext.GetMimeType(path);
-            if (mimeType == "text/html") {
+            if (ServerContext.GetMimeType(path) == "text/html") {
                 return true;
             }
             return false;
@@ -282,7 +281,7 @@ namespace Fennedor.Common.Server {
         /// </summary>
         protected void RunAspNetRequest(string page, HttpListenerRequest httpRequest, HttpListenerResponse httpResponse) {
             StringBuilder output = new StringBuilder();
-            TextWriter output1 = new EncodingStringWriter(output, System.Text.Encoding.UTF8);
+            TextWriter outputWriter = new EncodingStringWriter(output, System.Text.Encoding.UTF8);
 
             // Every "?" is removed, not only the leading one.
             string queryString = httpRequest.Url.Query.Replace("?","");
@@ -306,9 +305,9 @@ namespace Fennedor.Common.Server {
                 contentEncoding = Encoding.UTF8;
                 httpResponse.ContentEncoding = contentEncoding;
             }
-            this.serverContext.AspNet.ProcessRequest(page, queryString, buffer, contentType, output1);
+            this.serverContext.AspNet.ProcessRequest(page, queryString, buffer, contentType, outputWriter);
 
-            output1.Close();
+            outputWriter.Close();
 
             // The buffered text is written as it is; the writer below encodes it as UTF-8.
             string stringBack = output.ToString();

@@ -522,9 +522,7 @@ namespace Fennedor.Common.Server
         {
             try
             {
-                Assembly result = Assembly.LoadFrom(path);
-
-                return result;
+                return Assembly.LoadFrom(path);
             }
             catch (Exception)
             {
