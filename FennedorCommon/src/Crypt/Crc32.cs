@@ -62,7 +62,7 @@ namespace Fennedor.Common.Crypt
 				{
 					if ((temp & 1) == 1)
 					{
-						temp = ((UInt32)((temp >> 1) ^ poly));
+						temp = ((temp >> 1) ^ poly);
 					}
 					else
 					{

@@ -121,17 +121,17 @@ namespace Fennedor.Common.Util
 			string preamble = Encoding.UTF8.GetString(buffer, 0, 4);
 			if(preamble.Equals("ABD:"))
 			{
-				Console.WriteLine("BinaryDataDecoder.GetInternalDecoder found ABD:");
+				Console.WriteLine("BlobDecoder.GetInternalDecoder found ABD:");
 				return new BinaryDecoder();
 			}
 			if(preamble.Equals("IMG:"))
 			{
-				Console.WriteLine("BinaryDataDecoder.GetInternalDecoder found IMG:");
+				Console.WriteLine("BlobDecoder.GetInternalDecoder found IMG:");
 				return new ImageDecoder();
 			}
 			if(preamble.Equals("ZLib"))
 			{
-				Console.WriteLine("BinaryDataDecoder.GetInternalDecoder found ZLib:");
+				Console.WriteLine("BlobDecoder.GetInternalDecoder found ZLib:");
 				// The ZLib decoder gets this instance as well, unlike the other two.
 				return new ZLibDecoder(this);
 			}

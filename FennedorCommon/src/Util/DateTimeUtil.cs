@@ -15,14 +15,14 @@ namespace Fennedor.Common.Util
             return DateTime.Now;
         }
 
-        public static DateTime GetPreviousDateTime(DateTime DateTime)
+        public static DateTime GetPreviousDateTime(DateTime dateTime)
         {
-            return DateTime.AddDays(-1);
+            return dateTime.AddDays(-1);
         }
 
-        public static DateTime GetNextDateTime(DateTime DateTime)
+        public static DateTime GetNextDateTime(DateTime dateTime)
         {
-            return DateTime.AddDays(1);
+            return dateTime.AddDays(1);
         }
         public static bool IsToday(DateTime dateTime)
         {
@@ -39,16 +39,14 @@ namespace Fennedor.Common.Util
               // Unix epoch. At UTC+1 it is 3,600,000 larger than GetCurrentTimeUTCMillis.
               TimeSpan t = DateTime.Now - new DateTime(1970, 1, 1);
               // The cast drops fractional milliseconds.
-              var secondsSinceEpoch = (long)t.TotalMilliseconds;
-              return secondsSinceEpoch;
+              return (long)t.TotalMilliseconds;
         }
 
         /** UTC */
         public static long GetCurrentTimeUTCMillis()
         {
             TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
-            var secondsSinceEpoch = (long)t.TotalMilliseconds;
-            return secondsSinceEpoch;
+            return (long)t.TotalMilliseconds;
         }
 
         public static long GetTimeMillis(DateTime dateTime)
@@ -56,8 +54,7 @@ namespace Fennedor.Common.Util
             // The subtraction ignores dateTime.Kind, so local and UTC values give different counts
             // for the same instant.
             TimeSpan t = dateTime - new DateTime(1970, 1, 1);
-            var secondsSinceEpoch = (long)t.TotalMilliseconds;
-            return secondsSinceEpoch;
+            return (long)t.TotalMilliseconds;
         }
 
         public static DateTime GetTimestampMillisDateTime(long ts)
@@ -75,29 +72,29 @@ namespace Fennedor.Common.Util
             return GetTimestampMillisDateTime(ts).ToString("yyyy-MM-dd");
         }
 
-        public static string GetISODateAsString(DateTime DateTime)
+        public static string GetISODateAsString(DateTime dateTime)
         {
-            return DateTime.ToString("yyyy-MM-dd");
+            return dateTime.ToString("yyyy-MM-dd");
         }
 
-        public static string GetISOTimeAsString(DateTime DateTime)
+        public static string GetISOTimeAsString(DateTime dateTime)
         {
-            return DateTime.ToString("HH:mm:ss");
+            return dateTime.ToString("HH:mm:ss");
         }
 
-        public static string GetISODateTimeAsString(DateTime DateTime)
+        public static string GetISODateTimeAsString(DateTime dateTime)
         {
-            return DateTime.ToString("yyyy-MM-ddTHH:mm:ss");
+            return dateTime.ToString("yyyy-MM-ddTHH:mm:ss");
         }
 
-        public static string GetDateTimeAsString(DateTime DateTime)
+        public static string GetDateTimeAsString(DateTime dateTime)
         {
-            return DateTime.ToString("dd.MM.yyyy HH:mm:ss");
+            return dateTime.ToString("dd.MM.yyyy HH:mm:ss");
         }
 
-        public static string GetDateTimeAsString(DateTime DateTime, string format)
+        public static string GetDateTimeAsString(DateTime dateTime, string format)
         {
-            return DateTime.ToString(format);
+            return dateTime.ToString(format);
         }
 
         /// <summary>

@@ -47,11 +47,11 @@ public class FennedorIniFile
 
 	public string Read(string section, string key)
 	{
-		StringBuilder SB = new StringBuilder(255);
+		StringBuilder sb = new StringBuilder(255);
 		// Values longer than 254 characters are cut off; a missing key or section yields an empty
 		// string, since the default is "".
-		int i = GetPrivateProfileString(section, key, "", SB, 255, iniFile);
-		return SB.ToString();
+		int i = GetPrivateProfileString(section, key, "", sb, 255, iniFile);
+		return sb.ToString();
 	}
 }
 }

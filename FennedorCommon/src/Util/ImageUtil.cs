@@ -31,8 +31,7 @@ namespace Fennedor.Common.Util
             // The stream stays open because GDI+ needs it for the whole life of the returned
             // Image.
             MemoryStream ms = new MemoryStream(byteArrayIn);
-            Image returnImage = Image.FromStream(ms);
-            return returnImage;
+            return Image.FromStream(ms);
         }
 
         /// <summary>
@@ -44,8 +43,7 @@ namespace Fennedor.Common.Util
         {
             // Only the bytes from offset to offset + length are decoded.
             MemoryStream ms = new MemoryStream(byteArrayIn, offset, length);
-            Image returnImage = Image.FromStream(ms);
-            return returnImage;
+            return Image.FromStream(ms);
         }
 
     }

@@ -127,8 +127,8 @@ namespace Fennedor.Common.Util
             foreach (string pattern in patterns)
             {
                 // Only the immediate subdirectories of path are matched.
-                string[] files = Directory.GetDirectories(path, pattern);
-                result.AddRange(files);
+                string[] directories = Directory.GetDirectories(path, pattern);
+                result.AddRange(directories);
             }
             return result.ToArray();
         }
@@ -138,8 +138,8 @@ namespace Fennedor.Common.Util
             List<string> result = new List<string>();
             foreach (string pattern in patterns)
             {
-                string[] files = Directory.GetDirectories(path, pattern, SearchOption.AllDirectories);
-                result.AddRange(files);
+                string[] directories = Directory.GetDirectories(path, pattern, SearchOption.AllDirectories);
+                result.AddRange(directories);
             }
             return result.ToArray();
         }
