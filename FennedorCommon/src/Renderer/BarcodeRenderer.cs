@@ -14,9 +14,9 @@ namespace Fennedor.Common.Renderer
     {
         protected FennedorMap FennedorMap;
 
-        public BarcodeRenderer(FennedorMap FennedorMap)
+        public BarcodeRenderer(FennedorMap fennedorMap)
         {
-            this.FennedorMap = FennedorMap;
+            this.FennedorMap = fennedorMap;
         }
 
         /**

@@ -14,23 +14,23 @@ namespace Fennedor.Common.Renderer
     /// </summary>
     public class FennedorMapJSONWithHashRenderer : ITextRenderer
     {
-        private FennedorMap FennedorMap;
+        private FennedorMap fennedorMap;
         private bool newLine = true;
 
         /// <summary>
         /// By default the output is broken into lines.
         /// </summary>
-        public FennedorMapJSONWithHashRenderer(FennedorMap FennedorMap)
-            : this(FennedorMap, true)
+        public FennedorMapJSONWithHashRenderer(FennedorMap fennedorMap)
+            : this(fennedorMap, true)
         {
         }
 
         /// <summary>
         /// With newLine false, most separators are written without line breaks.
         /// </summary>
-        public FennedorMapJSONWithHashRenderer(FennedorMap FennedorMap, bool newLine)
+        public FennedorMapJSONWithHashRenderer(FennedorMap fennedorMap, bool newLine)
         {
-            this.FennedorMap = FennedorMap;
+            this.fennedorMap = fennedorMap;
             this.newLine = newLine;
         }
 
@@ -38,7 +38,7 @@ namespace Fennedor.Common.Renderer
         {
             // The root map starts with no indent. Each nesting level adds spaces to the parent's
             // indent.
-            RenderFennedorMap(FennedorMap, writer, "");
+            RenderFennedorMap(fennedorMap, writer, "");
         }
 
         public override string ToString()
@@ -130,7 +130,7 @@ namespace Fennedor.Common.Renderer
 
                     for (int j = 0; j < list.Count; j++)
                     {
-                        FennedorMap o = (FennedorMap)list[j];
+                        FennedorMap o = list[j];
 
                         RenderFennedorMap(o, writer, indent2 + "  ");
                         if (j < list.Count - 1)

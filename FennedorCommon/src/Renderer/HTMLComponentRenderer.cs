@@ -14,9 +14,9 @@ namespace Fennedor.Common.Renderer
     {
         protected FennedorMap FennedorMap;
 
-        public HtmlComponentRenderer(FennedorMap FennedorMap)
+        public HtmlComponentRenderer(FennedorMap fennedorMap)
         {
-            this.FennedorMap = FennedorMap;
+            this.FennedorMap = fennedorMap;
         }
 
         /**
