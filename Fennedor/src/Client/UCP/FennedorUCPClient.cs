@@ -74,12 +74,12 @@ namespace Fennedor.Client.UCP
                 {
                     OnUCPClientEvent(this, new FennedorUCPClientEventArgs(requestString));
                 }
-                FennedorLogger.LogInfo("UCPClient.sendAndReceive, request = " + requestString);
+                FennedorLogger.LogInfo("FennedorUCPClient.SendAndReceive, request = " + requestString);
 
                 // Throws if Connect has not been called, since socketClient is still null.
                 this.socketClient.Send(requestString);
 
-                int bytesRead = 0;
+                int nextByte = 0;
                 int numBytes = 0;
                 MemoryStream ms = new MemoryStream();
                 BinaryWriter bw = new BinaryWriter(ms);
@@ -88,15 +88,15 @@ namespace Fennedor.Client.UCP
                 // stops after 3, which is ETX; both are kept in the buffer.
                 do
                 {
-                    bytesRead = socketClient.Receive();
-                    if(numBytes==0 && bytesRead!=2)
+                    nextByte = socketClient.Receive();
+                    if(numBytes==0 && nextByte!=FennedorUCP.STX)
                     {
                         throw new FennedorUCPClientException("no STX found");
                     }
                     numBytes ++;
-                    bw.Write((byte)bytesRead);
+                    bw.Write((byte)nextByte);
 
-                } while(bytesRead!=3);
+                } while(nextByte!=FennedorUCP.ETX);
 
                bw.Flush();
                ms.Flush();
@@ -110,7 +110,7 @@ namespace Fennedor.Client.UCP
                {
                    OnUCPClientEvent(this, new FennedorUCPClientEventArgs(responseString));
                }
-               FennedorLogger.LogInfo("UCPClient.sendAndReceive, response = " + responseString);
+               FennedorLogger.LogInfo("FennedorUCPClient.SendAndReceive, response = " + responseString);
 
                 return ParseMessage(responseString);
             }

@@ -145,9 +145,7 @@ namespace Fennedor.Message.UCP
             }
             // Only the low 8 bits of the byte sum are kept. Example: a sum of 0x1A3 gives "A3".
             byte checkSum = (byte)sum;
-            string sHex = checkSum.ToString("X2");
-
-            return sHex;
+            return checkSum.ToString("X2");
         }
 
         public override void Parse(TextReader r)
@@ -208,8 +206,7 @@ namespace Fennedor.Message.UCP
             }
             // The header's "Operation" field is "R" on replies; any other value or a missing
             // header counts as not a reply.
-            string opr = header.GetStringValueOrDefault("Operation", null);
-            if ("R".Equals(opr))
+            if (FennedorUCP.REPLY.Equals(header.GetStringValueOrDefault("Operation", null)))
             {
                 return true;
             }
@@ -234,8 +231,7 @@ namespace Fennedor.Message.UCP
                 return false;
             }
 
-            string reply = map.GetStringValueOrDefault("Reply", null);
-            if ("A".Equals(reply))
+            if (FennedorUCP.ACK.Equals(map.GetStringValueOrDefault("Reply", null)))
             {
                 return true;
             }
@@ -258,8 +254,7 @@ namespace Fennedor.Message.UCP
                 return false;
             }
 
-            string reply = map.GetStringValueOrDefault("Reply", null);
-            if ("N".Equals(reply))
+            if ("N".Equals(map.GetStringValueOrDefault("Reply", null)))
             {
                 return true;
             }

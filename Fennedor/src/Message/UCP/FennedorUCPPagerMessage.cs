@@ -76,13 +76,13 @@ namespace Fennedor.Message.UCP
                         }
                         break;
                     }
-                case "3":
+                case FennedorUCP.STYP_ALPFANUMERIC:
                     break;
                 // Any other or missing styp is logged and sent as alphanumeric instead of failing.
                 default:
                     {
                         FennedorLogger.LogError("FennedorUCPPagerMessage.RenderData, invalid styp "+styp+" we take 3 (alphanumeric)");
-                        styp = "3";
+                        styp = FennedorUCP.STYP_ALPFANUMERIC;
                         break;
                     }
             }
@@ -99,8 +99,8 @@ namespace Fennedor.Message.UCP
             {// styp 3, alphanumeric
                 // The alphanumeric text is converted to the GSM character set, then written as
                 // hex.
-                string ucs2 = FennedorSmsPduUtil.ToGsmCharset(message);
-                encodedMessage = StringUtil.ToHex(ucs2);
+                string gsmText = FennedorSmsPduUtil.ToGsmCharset(message);
+                encodedMessage = StringUtil.ToHex(gsmText);
                 w.Write(encodedMessage);
             }
         }
@@ -210,7 +210,7 @@ namespace Fennedor.Message.UCP
                 }
                 return true;
             }
-            else if (styp == "3")
+            else if (styp == FennedorUCP.STYP_ALPFANUMERIC)
             {
                 return true;// any is allowed
             }

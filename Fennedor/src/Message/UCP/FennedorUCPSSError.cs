@@ -33,16 +33,16 @@ namespace Fennedor.Message.UCP
         {
             StringBuilder buf = new StringBuilder();
             buf.Append(this.code);
-            buf.Append("|");
+            buf.Append(PIPE);
             buf.Append(DateTimeUtil.GetDateTimeAsString(dateTime));
-            buf.Append("|");
+            buf.Append(PIPE);
             buf.Append(this.name);
-            buf.Append("|");
+            buf.Append(PIPE);
             // An empty text adds no field at all, so that entry has one field fewer.
             if (!StringUtil.IsEmptyOrNull(text))
             {
                 buf.Append(text);
-                buf.Append("|");
+                buf.Append(PIPE);
             }
             return buf.ToString();
         }        

@@ -52,7 +52,7 @@ namespace Fennedor.Message.UCP
             {
                 if (c > 0)
                 {
-                    dataWriter.Write("|");
+                    dataWriter.Write(FennedorUCPSSError.PIPE);
                 }
                 FennedorUCPSSError error = errorList[c];
                 dataWriter.Write(error.ToString(dateTime));
