@@ -77,8 +77,8 @@ namespace SelmelorTests
 			{
 				FennedorUCPClient client = new FennedorUCPClient("127.0.0.1", port, false);
 				client.Connect();
-				FennedorUCPMessage ack = client.SendAndReceive(Pager("0791234567", "1234", "Alarm", FennedorUCP.STYP_ALPFANUMERIC));
-				FennedorUCPMessage nack = client.SendAndReceive(Pager("", null, "Alarm", FennedorUCP.STYP_ALPFANUMERIC));
+				FennedorUCPMessage ack = client.SendAndReceive(Pager("0791234567", "1234", "Alarm", FennedorUCP.STYP_ALPHANUMERIC));
+				FennedorUCPMessage nack = client.SendAndReceive(Pager("", null, "Alarm", FennedorUCP.STYP_ALPHANUMERIC));
 				client.Disconnect();
 				Assert.True(ack.IsReplyAck());
 				Assert.True(nack.IsReplyNOK());

@@ -507,7 +507,7 @@ namespace Selmelor.Context
         
         /// <summary>
         /// No setter: writes go through SelectedSTyp. A missing entry gives
-        /// FennedorUCP.STYP_ALPFANUMERIC and nothing is persisted.
+        /// FennedorUCP.STYP_ALPHANUMERIC and nothing is persisted.
         /// </summary>
         public string GatewaySTyp
         {
@@ -516,7 +516,7 @@ namespace Selmelor.Context
                 string theGatewaySTyp = this.persistence.GetValueTrimmed("GatewaySTyp");
                 if (theGatewaySTyp == null)
                 {
-                    return FennedorUCP.STYP_ALPFANUMERIC;
+                    return FennedorUCP.STYP_ALPHANUMERIC;
                 }
                 return theGatewaySTyp;
             }
@@ -685,7 +685,7 @@ namespace Selmelor.Context
                 string theGatewaySTyp2 = this.persistence.GetValueTrimmed("GatewaySTyp2");
                 if (theGatewaySTyp2 == null)
                 {
-                    return FennedorUCP.STYP_ALPFANUMERIC;
+                    return FennedorUCP.STYP_ALPHANUMERIC;
                 }
                 return theGatewaySTyp2;
             }

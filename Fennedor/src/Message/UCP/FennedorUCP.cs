@@ -10,7 +10,7 @@ namespace Fennedor.Message.UCP
     {
         public const char STX = (char)2;
         public const char ETX = (char)3;
-        public const char SEPERATOR = '/';
+        public const char SEPARATOR = '/';
 
         public const String OPERATION = "O";
         public const String REPLY = "R";
@@ -26,7 +26,7 @@ namespace Fennedor.Message.UCP
         /// </summary>
         public const String OTYP_SS = "31";
 
-        public const String STYP_ALPFANUMERIC = "3";
+        public const String STYP_ALPHANUMERIC = "3";
 
         public const String Auth = "1";
         public const String NoAuth = "0";

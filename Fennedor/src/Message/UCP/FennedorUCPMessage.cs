@@ -73,7 +73,7 @@ namespace Fennedor.Message.UCP
             //
             string trnString = this.ucpSession.NextTRNr();
             headerWriter.Write(trnString);
-            headerWriter.Write(FennedorUCP.SEPERATOR);
+            headerWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // len - 5 bytes stdlen
@@ -84,13 +84,13 @@ namespace Fennedor.Message.UCP
             int length = HEADER_LENGTH + dataString.Length + 1 + CHECKSUM_LENGTH;
             String lengthString = length.ToString("00000");
             headerWriter.Write(lengthString);
-            headerWriter.Write(FennedorUCP.SEPERATOR);
+            headerWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // opr
             //
             headerWriter.Write(FennedorUCP.OPERATION);
-            headerWriter.Write(FennedorUCP.SEPERATOR);
+            headerWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // otype
@@ -101,13 +101,13 @@ namespace Fennedor.Message.UCP
 
             fennedorWriter.Write(headerString);
 
-            fennedorWriter.Write(FennedorUCP.SEPERATOR);
+            fennedorWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // data
             //
             fennedorWriter.Write(dataString);
-            fennedorWriter.Write(FennedorUCP.SEPERATOR);
+            fennedorWriter.Write(FennedorUCP.SEPARATOR);
             fennedorWriter.Flush();
 
             string s = fennedorWriter.ToString();

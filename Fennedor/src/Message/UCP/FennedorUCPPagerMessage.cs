@@ -42,17 +42,17 @@ namespace Fennedor.Message.UCP
                 w.Write(",");
                 w.Write(legi);
             }
-            w.Write(FennedorUCP.SEPERATOR);
+            w.Write(FennedorUCP.SEPARATOR);
 
             //
             // oadc - unused
             //
-            w.Write(FennedorUCP.SEPERATOR);
+            w.Write(FennedorUCP.SEPARATOR);
 
             //
             // ac - unused
             //			
-            w.Write(FennedorUCP.SEPERATOR);
+            w.Write(FennedorUCP.SEPARATOR);
 
             //
             // styp - 1 byte
@@ -76,18 +76,18 @@ namespace Fennedor.Message.UCP
                         }
                         break;
                     }
-                case FennedorUCP.STYP_ALPFANUMERIC:
+                case FennedorUCP.STYP_ALPHANUMERIC:
                     break;
                 // Any other or missing styp is logged and sent as alphanumeric instead of failing.
                 default:
                     {
                         FennedorLogger.LogError("FennedorUCPPagerMessage.RenderData, invalid styp "+styp+" we take 3 (alphanumeric)");
-                        styp = FennedorUCP.STYP_ALPFANUMERIC;
+                        styp = FennedorUCP.STYP_ALPHANUMERIC;
                         break;
                     }
             }
             w.Write(styp);
-            w.Write(FennedorUCP.SEPERATOR);
+            w.Write(FennedorUCP.SEPARATOR);
 
             string encodedMessage;
             if(styp=="2")
@@ -210,7 +210,7 @@ namespace Fennedor.Message.UCP
                 }
                 return true;
             }
-            else if (styp == FennedorUCP.STYP_ALPFANUMERIC)
+            else if (styp == FennedorUCP.STYP_ALPHANUMERIC)
             {
                 return true;// any is allowed
             }

@@ -38,13 +38,13 @@ namespace Fennedor.Message.UCP
 
             // The data starts with a separator because no separator follows the type in the header
             // here, unlike the base Render.
-            dataWriter.Write(FennedorUCP.SEPERATOR);
+            dataWriter.Write(FennedorUCP.SEPARATOR);
 
             dataWriter.Write(FennedorUCP.ACK);
-            dataWriter.Write(FennedorUCP.SEPERATOR);
+            dataWriter.Write(FennedorUCP.SEPARATOR);
 
             dataWriter.Write("080");
-            dataWriter.Write(FennedorUCP.SEPERATOR);
+            dataWriter.Write(FennedorUCP.SEPARATOR);
 
             // Errors are joined by "|", and each error already ends in "|", so neighbours meet as
             // "||".
@@ -63,7 +63,7 @@ namespace Fennedor.Message.UCP
             //
             string trnString = "00";
             headerWriter.Write(trnString);
-            headerWriter.Write(FennedorUCP.SEPERATOR);
+            headerWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // len - 5 bytes stdlen
@@ -74,13 +74,13 @@ namespace Fennedor.Message.UCP
             int length = FennedorUCPMessage.HEADER_LENGTH + dataString.Length + FennedorUCPMessage.CHECKSUM_LENGTH;
             String lengthString = length.ToString("00000");
             headerWriter.Write(lengthString);
-            headerWriter.Write(FennedorUCP.SEPERATOR);
+            headerWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // opr
             //
             headerWriter.Write(FennedorUCP.REPLY);
-            headerWriter.Write(FennedorUCP.SEPERATOR);
+            headerWriter.Write(FennedorUCP.SEPARATOR);
 
             //
             // otype
@@ -92,7 +92,7 @@ namespace Fennedor.Message.UCP
             fennedorWriter.Write(headerString);
 
             fennedorWriter.Write(dataString);
-            fennedorWriter.Write(FennedorUCP.SEPERATOR);
+            fennedorWriter.Write(FennedorUCP.SEPARATOR);
             fennedorWriter.Flush();
 
             string s = fennedorWriter.ToString();

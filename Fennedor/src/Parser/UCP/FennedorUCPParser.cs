@@ -30,7 +30,7 @@ namespace Fennedor.Parser.UCP
             }
 
             // TRN, length, operation, type, the data fields and the checksum.
-            string[] fields = buf.ToString().Split(FennedorUCP.SEPERATOR);
+            string[] fields = buf.ToString().Split(FennedorUCP.SEPARATOR);
             if (fields.Length < 5)
             {
                 throw new FennedorUCPMessageException("not a UCP frame: " + buf);
@@ -55,7 +55,7 @@ namespace Fennedor.Parser.UCP
                     first++;
                 }
             }
-            data.SetValue("Message", String.Join(FennedorUCP.SEPERATOR.ToString(), fields, first, last - first));
+            data.SetValue("Message", String.Join(FennedorUCP.SEPARATOR.ToString(), fields, first, last - first));
             data.SetValue("CheckSum", fields[last]);
 
             message.SetHeader(header);
