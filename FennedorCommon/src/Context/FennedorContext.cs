@@ -358,10 +358,6 @@ namespace Fennedor.Common.Context
             bool ret = lastExceptionMessage.Equals(exceptionMessage);
             if (!ret)
             {
-                Exception lastRootException = lastException.GetBaseException();
-                Exception rootException = e.GetBaseException();
-                Exception lastInnerException = lastException.InnerException;
-                Exception innerException = e.InnerException;
                 Type lastExceptionType = lastException.GetType();
                 Type exceptionType = e.GetType();
                 if ((lastExceptionType != null) && lastExceptionType.Equals(exceptionType))
@@ -397,10 +393,6 @@ namespace Fennedor.Common.Context
             bool ret = lastExceptionMessage.Equals(exceptionMessage);
             if (!ret)
             {
-                Exception lastRootException = lastException.GetBaseException();
-                Exception rootException = e.GetBaseException();
-                Exception lastInnerException = lastException.InnerException;
-                Exception innerException = e.InnerException;
                 Type lastExceptionType = lastException.GetType();
                 Type exceptionType = e.GetType();
                 if ((lastExceptionType != null) && lastExceptionType.Equals(exceptionType))
@@ -492,7 +484,6 @@ namespace Fennedor.Common.Context
             FennedorMap fennedorLogMap = fennedorConfig[FennedorIniConstants.Fennedor_INIFILE_SECTION_LOG];
             if (fennedorLogMap != null)
             {
-                String logPath = (String)fennedorLogMap.GetValue("LogPath");
                 String realLogPath = (String)fennedorLogMap.GetValue("RealLogPath");
 
                 if (!Directory.Exists(realLogPath))
